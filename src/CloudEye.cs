@@ -37,6 +37,13 @@ namespace DaltaTix
             m_timeout = 5000;
         }
         /// <summary>
+        /// A face compare client for the service at server ("host:port").
+        /// </summary>
+        public CloudEye(string server) : this()
+        {
+            m_server = server;
+        }
+        /// <summary>
         /// 发送HTTP的Post请求，body为空
         /// </summary>
         /// <param name="path">请求的路径</param>
