@@ -61,6 +61,7 @@ namespace DaltaTix
 			InitializeComponent();
 
 			Model.GetParentWin = () => this;
+			Model.OnLoadParameter = LoadParameter;
 
 			VideoInputHost playerHost = new VideoInputHost();
 			winFormHost.Child = playerHost;
@@ -74,6 +75,7 @@ namespace DaltaTix
 			Model.winTip.Owner = this;
 
 			LoadParameter();
+			sldSrcRect.ValueChanged += new RoutedPropertyChangedEventHandler<double>(sldSrcRect_ValueChanged);
 
 			FirstIN = 0;
 
@@ -300,8 +302,6 @@ namespace DaltaTix
 			{
 				MessageBox.Show(ex.Message);
 			}
-
-			sldSrcRect.ValueChanged += new RoutedPropertyChangedEventHandler<double>(sldSrcRect_ValueChanged);
 		}
 
 		private void FlowControl()

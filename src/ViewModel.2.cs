@@ -11,11 +11,7 @@ using System.Timers;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Interop;
-using BitMiracle.LibTiff.NET;
-using DaltaTix.ModiAPI;
-using DaltaTix.VideoInputAPI;
 using Microsoft.Win32;
-using GroveSDK;
 namespace DaltaTix
 {
     public partial class ViewModel : ViewModelBase
@@ -30,7 +26,7 @@ namespace DaltaTix
                         if (JpgToPdf(SaveFolder, fName))
                         {
                             MViewer.ClearContent();
-                            CustomDialog cd = new CustomDialog(string.Format("{0}\n{1}", STRING_PdfSuccess, fName), isModal: false);
+                            CustomDialog cd = new CustomDialog(string.Format("{0}\n{1}", STRING_PdfSuccess, fName), false);
                             cd.ShowDialog();
                         }
                     }));
@@ -106,7 +102,7 @@ namespace DaltaTix
             {
                 return _ShowHelp ?? (_ShowHelp = new RelayCommand(arg =>
                     {
-                        RunProcess(docHelpPath);
+                        RunProcess(docHelpPath, string.Empty);
                     },
                 () => File.Exists(docHelpPath)));
             }
@@ -240,7 +236,7 @@ namespace DaltaTix
                             var testResult = videoInput.DoOCR(modiTestFile, 0);
                             if (string.IsNullOrEmpty(testResult))
                             {
-                                CustomDialog cd = new CustomDialog(ocrResultException, isModal: false);
+                                CustomDialog cd = new CustomDialog(ocrResultException, false);
                                 cd.Owner = ParentWin;
                                 cd.ShowDialog();
                                 return;
@@ -500,6 +496,8 @@ namespace DaltaTix
                             param.Add("jsbh", jsbh);
                             param.Add("xm", data.name);
                             param.Add("dz", data.address);
+                            WebService.Uri = webServiceUri;
+                            WebService.Method = webServiceMethod;
                             e.Result = WebService.Execute(param);
                         });
 
@@ -723,6 +721,7 @@ namespace DaltaTix
                 return _SaveParameter ?? (_SaveParameter = new RelayCommand(arg =>
                 {
                     string pathParametersData = Path.Combine(pathMain, dataName);
+                    Directory.CreateDirectory(pathParametersData);
                     string[] directories = Directory.GetDirectories(pathParametersData);
                     List<string> names = new List<string>();
                     foreach (string directory in directories)
@@ -750,6 +749,7 @@ namespace DaltaTix
                 return _LoadParameter ?? (_LoadParameter = new RelayCommand(arg =>
                 {
                     string pathParametersData = Path.Combine(pathMain, dataName);
+                    Directory.CreateDirectory(pathParametersData);
                     string[] directories = Directory.GetDirectories(pathParametersData);
                     List<string> names = new List<string>();
                     foreach (string directory in directories)

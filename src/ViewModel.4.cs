@@ -1,7 +1,5 @@
 using BitMiracle.LibTiff.Classic;
-using Ks.Remote;
 using Microsoft.Win32;
-using NI.Basic;
 using DaltaTix.VideoControl;
 using System;
 using System.Collections.Generic;
@@ -12,7 +10,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using ThoughtWorks.QRCode.Codec;
 
 namespace DaltaTix
 {

@@ -1,5 +1,3 @@
-using IxmeTec;
-using DaltaTix.Properties;
 using DaltaTix.VideoControl;
 using System;
 using System.Collections.Generic;
@@ -33,8 +31,6 @@ namespace DaltaTix {
     public partial class ViewModel : ViewModelBase {
 
         #region General
-
-        Dictionary<String, String> ConfigParameter;
 
         private void InitializeConfig(String section = "Main") {
 
@@ -181,6 +177,7 @@ namespace DaltaTix {
             ConfigParameter.Add("HoughDeskewMethodBK", HoughDeskewMethodBK ? "1" : "0");
             ConfigParameter.Add("HoughDeskewMethodWh", HoughDeskewMethodWh ? "1" : "0");
             ConfigParameter.Add("OcrLanguage2", selectedLangIndex.ToString());
+            ConfigParameter.Add("CloudEyeServer", "203.0.113.10:7000");
 
             // *** 根据版本获取相关参数
             switch (version) {
@@ -256,8 +253,6 @@ namespace DaltaTix {
 
             IniTool.LoadINI(section, ConfigParameter, ConfigPath);
         }
-
-        Dictionary<String, String> DicPropertices;
 
         private void InitializeProperty() {
             DicPropertices = new Dictionary<String, String>();
@@ -362,8 +357,6 @@ namespace DaltaTix {
             }
         }
 
-        private int selectedIdType;
-
         public int SelectedIdType {
             get { return selectedIdType; }
             set {
@@ -401,8 +394,6 @@ namespace DaltaTix {
 
         public List<String> FormSpList { get; set; }
 
-        private int selectedFormSpIndex;
-
         public int SelectedFormSpIndex {
             get { return selectedFormSpIndex; }
             set {
@@ -414,8 +405,6 @@ namespace DaltaTix {
                 OnPropertyChanged("SelectedFormSpIndex");
             }
         }
-
-        String formSpecialName;
 
         public String FormSpecialName {
             get { return formSpecialName; }

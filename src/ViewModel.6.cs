@@ -5,7 +5,6 @@ using DaltaTix.VideoControl;
 using System.Windows;
 using System.Drawing.Printing;
 using System.Windows.Media;
-using DaltaTix.VideoControl.Utils;
 using System.ComponentModel;
 using System.IO;
 using System.Windows.Resources;
@@ -14,7 +13,6 @@ using System.Windows.Forms;
 using System.Xml.Linq;
 using System.Drawing.Imaging;
 
-using CallbackWrapper;
 
 using g = System.Drawing;
 using e = DaltaTix.VideoControl.VideoInput;
@@ -26,6 +24,8 @@ namespace DaltaTix
         #region  二维码
 
         public List<BarcodeModel> BarcodeList { get; set; }
+
+        public string SpreadSheetIntelliText { get; set; }
 
         public int SelectedBarcodeIndex
         {

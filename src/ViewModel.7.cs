@@ -8,7 +8,6 @@ using System.ComponentModel;
 using System.Windows.Controls;
 using System.Windows.Input;
 using DaltaTix.VideoControl;
-using DaltaTix.DataControl;
 
 namespace DaltaTix
 {

@@ -7,7 +7,6 @@ using System.Windows.Input;
 using DaltaTix.VideoControl;
 using System.IO;
 using System.Threading;
-using ScanSVR;
 using System.Net.NetworkInformation;
 using Microsoft.Win32;
 using BitMiracle.LibTiff.Classic;

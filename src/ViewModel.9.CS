@@ -10,12 +10,7 @@ using System.Net;
 using System.Windows;
 using System.Windows.Interop;
 using BitMiracle.LibTiff.Classic;
-using DaltaTix.ImageHandle;
-using DaltaTix.ImageUtils;
-using DaltaTix.OpenCVTool;
-using DaltaTix.OpenCVTool.OpenCVImageProcessing;
 using DaltaTix.VideoControl;
-using DaltaTix.VisionControl;
 using Point = System.Drawing.Point;
 using Size = System.Drawing.Size;
 
@@ -340,7 +335,7 @@ namespace DaltaTix
 
         public void CloudEyeRecognition()
         {
-            CloudEye cloudEye = new CloudEye();
+            CloudEye cloudEye = new CloudEye(ConfigParameter["CloudEyeServer"]);
 
             string[] _selectedPhotos = SelectedPhotoFiles;
 
@@ -705,6 +700,7 @@ namespace DaltaTix
             ConfigParameter.Add("HoughDeskewMethodWh", HoughDeskewMethodWh ? "1" : "0");
 
             ConfigParameter.Add("OcrLanguage2", selectedLangIndex.ToString());
+            ConfigParameter.Add("CloudEyeServer", "203.0.113.10:7000");
 
             #endregion
 

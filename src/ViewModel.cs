@@ -93,6 +93,7 @@ namespace DaltaTix
         private bool isPrefixDocOpended;
         private DirectoryInfo dirFolder;
         public Action<string, string> OnSaveDocument;
+        public Action OnLoadParameter;
         private int selectedPhotoCount;
         private bool isPhotoMultiSelection;
         private SelectionMode photoMultiSelection;
@@ -112,7 +113,6 @@ namespace DaltaTix
         private int selectedMaskType;
         private bool hasMODI;
         private bool isTiffWithLzw;
-        private bool isDeleteAllFileCheck;
         public DeleteAllFileDialog deleteDialog;
         private bool isMicrChecked;
         private string[] previewBarcodes;

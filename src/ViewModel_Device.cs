@@ -347,25 +347,6 @@ namespace DaltaTix
             }
         }
 
-		#region Struct
-
-		/// <summary>
-		/// 編碼率的結構型態
-		/// </summary>
-		public struct BitRateOption
-		{
-			public readonly string Message;
-			public readonly int BitRate;
-
-			public BitRateOption(string message, int bitrate)
-			{
-				Message = message;
-				BitRate = bitrate;
-			}
-		}
-
-		#endregion
-
 		private void recordTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
 			OnPropertyChanged("RecordTime");
