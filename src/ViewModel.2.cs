@@ -321,7 +321,7 @@ namespace DaltaTix
             {
                 return _ShowDeviceEnhance ?? (_ShowDeviceEnhance = new RelayCommand(arg =>
                     {
-                        Window win = new WinEnhance()
+                        WinEnhance win = new WinEnhance()
                         {
                             DataContext = this,
                             Owner = ParentWin
