@@ -318,7 +318,14 @@ namespace DaltaTix
 					DeviceInfo info1st = Model.DeviceList.FirstOrDefault(d => d.PidVid == device1st);
 					DeviceInfo info2nd = Model.DeviceList.FirstOrDefault(d => d.PidVid == device2nd);
 
-					Model.SelectedDeviceIndex = info1st != null ? info1st.Index : 0;
+					if (info1st != null)
+					{
+						Model.SelectedDeviceInfo = info1st;
+					}
+					else
+					{
+						Model.SelectedDeviceIndex = 0;
+					}
 
 					if (info2nd != null)
 					{
