@@ -630,6 +630,7 @@ namespace DaltaTix
             ConfigParameter.Add("WMarkImgWidth", "1");
             ConfigParameter.Add("WMarkImgHeight", "1");
             ConfigParameter.Add("WMarkImgOpacity", "255");
+            ConfigParameter.Add("WMergeAlign", "3");
 
             ConfigParameter.Add("AG_StableLow", "5");
             ConfigParameter.Add("AG_StableHigh", "5");
