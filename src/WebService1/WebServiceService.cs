@@ -47,6 +47,28 @@ namespace DaltaTix.WebService1 {
             this.@return = @return;
         }
     }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="sfzResponse", WrapperNamespace="http://service.ws.vendor.example/", IsWrapped=true)]
+    public class sfzResponse {
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://service.ws.vendor.example/", Order=0)]
+        public string @return;
+
+        /// <remarks/>
+        public sfzResponse() {
+        }
+        
+        /// <remarks/>
+        public sfzResponse(string @return) {
+            this.@return = @return;
+        }
+    }
 
     /// <remarks/>
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
@@ -91,6 +113,36 @@ namespace DaltaTix.WebService1 {
             this.arg2 = arg2;
             this.arg3 = arg3;
             this.arg4 = arg4;
+        }
+    }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ServiceModel.ServiceContractAttribute(Namespace="http://service.ws.vendor.example/", ConfigurationName="WebService1.WebService")]
+    public interface WebService {
+        
+        [System.ServiceModel.OperationContractAttribute(Action="", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        DaltaTix.WebService1.sfzResponse sfz(DaltaTix.WebService1.sfz request);
+        
+        [System.ServiceModel.OperationContractAttribute(Action="", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        DaltaTix.WebService1.zz_UsersResponse zz_Users(DaltaTix.WebService1.zz_Users request);
+    }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    public partial class WebServiceClient : System.ServiceModel.ClientBase<DaltaTix.WebService1.WebService>, DaltaTix.WebService1.WebService {
+        
+        public WebServiceClient(System.ServiceModel.Channels.Binding binding, System.ServiceModel.EndpointAddress remoteAddress) : 
+                base(binding, remoteAddress) {
+        }
+        
+        public DaltaTix.WebService1.sfzResponse sfz(DaltaTix.WebService1.sfz request) {
+            return base.Channel.sfz(request);
+        }
+        
+        public DaltaTix.WebService1.zz_UsersResponse zz_Users(DaltaTix.WebService1.zz_Users request) {
+            return base.Channel.zz_Users(request);
         }
     }
 }
