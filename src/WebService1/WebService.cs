@@ -20,9 +20,10 @@ namespace DaltaTix
         /// </summary>
         public static string Execute(Dictionary<string, string> param)
         {
-            WebService1.WebServiceClient client = new WebService1.WebServiceClient(new BasicHttpBinding(), new EndpointAddress(Uri));
+            WebService1.WebServiceClient client = null;
             try
             {
+                client = new WebService1.WebServiceClient(new BasicHttpBinding(), new EndpointAddress(Uri));
                 var operation = typeof(WebService1.WebService).GetMethod(Method);
                 object request = Activator.CreateInstance(operation.GetParameters()[0].ParameterType,
                     param["id"], param["zjh"], param["jsbh"], param["xm"], param["dz"]);
@@ -35,7 +36,7 @@ namespace DaltaTix
             }
             finally
             {
-                client.Abort();
+                client?.Abort();
             }
         }
     }
