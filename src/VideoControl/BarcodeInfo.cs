@@ -1,0 +1,16 @@
+/*
+ * One barcode found in a frame: its text, where it lies, and its type (6 is a QR code).
+ */
+using System.Windows;
+
+namespace DaltaTix.VideoControl
+{
+	public class BarcodeInfo
+	{
+		public string Barcode { get; set; }
+		public string BarcodeText { get; set; }
+		public Rect Position { get; set; }
+		public int CodeType { get; set; }
+		public string CodeTypeName { get; set; }
+	}
+}
