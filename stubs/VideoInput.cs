@@ -291,8 +291,8 @@ namespace DaltaTix.VideoControl
 			Size dpi = GetDeviceDPI();
 			double scaleX = grabbedDpi.Width > 0 && dpi.Width > 0 ? grabbedDpi.Width / dpi.Width : 1;
 			double scaleY = grabbedDpi.Height > 0 && dpi.Height > 0 ? grabbedDpi.Height / dpi.Height : 1;
-			int width = Math.Max(1, (int)(format.Width * srcRect.Width * scaleX));
-			int height = Math.Max(1, (int)(format.Height * srcRect.Height * scaleY));
+			int width = Math.Max(1, (int)Math.Round(format.Width * srcRect.Width * scaleX));
+			int height = Math.Max(1, (int)Math.Round(format.Height * srcRect.Height * scaleY));
 
 			Bitmap frame = new Bitmap(width, height, PixelFormat.Format24bppRgb);
 			frame.SetResolution(grabbedDpi.Width > 0 ? (float)grabbedDpi.Width : 96f, grabbedDpi.Height > 0 ? (float)grabbedDpi.Height : 96f);
