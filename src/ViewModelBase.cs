@@ -1,3 +1,7 @@
+/*
+ * Base of the view models (ViewModel, ModelViewer, ModelPrint, PhotoData, BarcodeModel): raises
+ * PropertyChanged for the property name it is given.
+ */
 using System.ComponentModel;
 
 namespace DaltaTix
