@@ -3,12 +3,13 @@
  * keeps the device state and every setting the program hands it. A grab writes a plain generated
  * frame (paper colour, a mark in the top-left corner) of the current size: the format, cropped by
  * the source rect, scaled to the grabbed DPI, flipped and rotated, grey in any colour mode but 0,
- * saved with its DPI in the format its extension names. The preview window is left blank. Auto-grab
- * posts message 1369 with the grab's index to the notify window; a recording is the frames as
- * JPEGs one after another (MJPEG). The file work (PDF, TIFF, ZIP, merge, rotate, resize, colour
- * dialog) is done for real; what only the SDK's own models do (OCR, text-direction rotation, Hough
- * deskew) is left out: DoOCR returns "", the RotateGrabbedFileBy* copy the file, HoughDeskew keeps
- * the single page. The image processing settings are kept and not applied.
+ * saved with its DPI in the format its extension names. The preview window is left blank; while
+ * playing, a preview frame goes to the frame callback twice a second. Auto-grab posts message 1369
+ * with the grab's index to the notify window; a recording is the frames as JPEGs one after another
+ * (MJPEG). The file work (PDF, TIFF, ZIP, merge, rotate, resize, colour dialog) is done for real;
+ * what only the SDK's own models do (OCR, text-direction rotation, Hough deskew) is left out: DoOCR
+ * returns "", the RotateGrabbedFileBy* copy the file, HoughDeskew keeps the single page. The image
+ * processing settings are kept and not applied.
  */
 using System;
 using System.Collections.Generic;
@@ -53,7 +54,7 @@ namespace DaltaTix.VideoControl
 		private DevicePropertices propertices = new DevicePropertices(7, 10);
 		private FrameCallback frameCallback;
 		private Bitmap lastFrame;
-		private Timer autoGrabTimer, recordTimer;
+		private Timer autoGrabTimer, recordTimer, previewTimer;
 		private FileStream recordStream;
 
 		#region Device
@@ -79,6 +80,27 @@ namespace DaltaTix.VideoControl
 		public void StartPlayDevice()
 		{
 			playing = opened;
+			if (playing && previewTimer == null)
+				previewTimer = new Timer(_ => PreviewFrame(), null, 0, 500);
+		}
+
+		/// <summary>
+		/// While playing, hands a preview frame to the frame callback twice a second.
+		/// </summary>
+		private void PreviewFrame()
+		{
+			lock (gate)
+			{
+				FrameCallback callback = frameCallback;
+				if (!playing || callback == null)
+					return;
+				using (Bitmap frame = CreateFrame())
+				{
+					BitmapData data = frame.LockBits(new Rectangle(0, 0, frame.Width, frame.Height), ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
+					callback(data.Scan0, data.Width, data.Height, 3, data.Stride, IntPtr.Zero);
+					frame.UnlockBits(data);
+				}
+			}
 		}
 
 		public void CloseDevice()
@@ -87,6 +109,9 @@ namespace DaltaTix.VideoControl
 			StopDeviceRecord();
 			playing = opened = false;
 			deviceIndex = -1;
+			if (previewTimer != null)
+				previewTimer.Dispose();
+			previewTimer = null;
 		}
 
 		public void ReleaseVideoInput()
@@ -251,12 +276,6 @@ namespace DaltaTix.VideoControl
 					if (lastFrame != null)
 						lastFrame.Dispose();
 					lastFrame = frame;
-					if (frameCallback != null)
-					{
-						BitmapData data = frame.LockBits(new Rectangle(0, 0, frame.Width, frame.Height), ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
-						frameCallback(data.Scan0, data.Width, data.Height, 3, data.Stride, IntPtr.Zero);
-						frame.UnlockBits(data);
-					}
 					return true;
 				}
 				catch (Exception)
