@@ -452,7 +452,7 @@ namespace DaltaTix {
 		// 特製文件版面的功能選項
 		public bool IsFormSpExpanded {
 			get { return GetExpandEnabled(uiExpandedFlag, UiExpand.FormSp); }
-			set { uiExpandedFlag = GetExpandEnabled(uiExpandedFlag, UiExpand.FormSp, value); OnPropertyChanged("IsWsExpanded"); }
+			set { uiExpandedFlag = GetExpandEnabled(uiExpandedFlag, UiExpand.FormSp, value); OnPropertyChanged("IsFormSpExpanded"); }
 		}
 		// 水平翻轉
 		public bool IsFlipExpanded {
