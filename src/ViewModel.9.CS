@@ -424,6 +424,7 @@ namespace DaltaTix
             if (zxNum == 0)
             {
                 zxFace = new ZXFace();
+                zxNum++;
             }
 
             string[] _selectedPhotos = SelectedPhotoFiles;
