@@ -1,8 +1,8 @@
 /*
  * FTP upload of the selected photos. Host, IP and account are the ViewModel's IsFtpHost, IsFtpIp
  * and IsAccount (saved with the settings); the password is asked each time and never stored.
- * Upload goes to the host when one is given, otherwise to ftp://IP, and closes the window when
- * every file went up.
+ * Upload goes to the host when one is given (the bare "ftp://" that the settings save for an empty
+ * host counts as none), otherwise to ftp://IP, and closes the window when every file went up.
  */
 using System.Windows;
 
@@ -25,7 +25,7 @@ namespace DaltaTix
 
         private void btnUpload_Click(object sender, RoutedEventArgs e)
         {
-            string host = string.IsNullOrEmpty(Model.IsFtpHost) ? "ftp://" + Model.IsFtpIp : Model.IsFtpHost;
+            string host = string.IsNullOrEmpty(Model.IsFtpHost) || Model.IsFtpHost == "ftp://" ? "ftp://" + Model.IsFtpIp : Model.IsFtpHost;
             if (Model.UploadFTP(host, Model.IsAccount, txtPassword.Password))
                 Close();
         }
