@@ -267,6 +267,7 @@ namespace DaltaTix
 				//SHADOW REMOVAL
 				Model.IsNewBackRemovalChecked = (Model.ConfigParameter["NewBackgroundRemoval"] != "0");
 				Model.SRThreshold = Convert.ToSingle(Model.ConfigParameter["NewBackgroundRemovalThreshold"]);
+				Model.SRThresholdB = Convert.ToSingle(Model.ConfigParameter["NewBackgroundRemovalThreshold2"]);
 				Model.IsScanBookChecked = (Model.ConfigParameter["DoScanBook"] != "0");
 				Model.ScanBookMethod = Convert.ToInt16(Model.ConfigParameter["ScanBookMethod"]);
 				Model.ScanBookMethodLR = (Model.ConfigParameter["ScanBookMethodLR"] != "0");
