@@ -727,6 +727,10 @@ namespace DaltaTix {
             {            
                 return photoNext = photoNext + 1;
             }
+            if (selected || data.SelectedIndex == 0)
+            {
+                return data.SelectedIndex;
+            }
             foreach (PhotoData item in PhotoList) {
 					if (SelectedPhoto != -1) { //還有影像, 等待使用者指定影像儲存序號
 						if (item.SelectedIndex > data.SelectedIndex) {
