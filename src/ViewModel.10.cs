@@ -567,7 +567,7 @@ namespace DaltaTix
                 foreach (var name in dlg.FileNames)
                 {
                     var ext = Path.GetExtension(name);
-                    var data = new PhotoData(name, ext, SelectPhotoData);
+                    var data = new PhotoData(name, string.Empty, SelectPhotoData);
                     AddPhotoData(data);
                     if (SelectedTab == 1)
                     {
@@ -1033,8 +1033,8 @@ namespace DaltaTix
             }
             set
             {
-                // The callback decides the index, so setting true can still end unselected if it
-                // returns 0. A return of 3 gives SelectedIndex 3 and IsSelected true.
+                // The callback decides the index; setting the state an item already has keeps its
+                // index. A return of 3 gives SelectedIndex 3 and IsSelected true.
                 // _SelectPhotoData must be set before this, or the setter throws.
                 SelectedIndex = _SelectPhotoData(this, value);
                 OnPropertyChanged("IsSelected");
