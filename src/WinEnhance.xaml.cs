@@ -45,9 +45,9 @@ namespace DaltaTix
             sdSaturation.LostMouseCapture += new System.Windows.Input.MouseEventHandler(changed_LostMouseCapture);
             sdSaturation.KeyUp += new System.Windows.Input.KeyEventHandler(changed_KeyUp);
 
-            sdLambda.KeyDown += new System.Windows.Input.KeyEventHandler(undistort_KeyDown);
+            sdLambda.KeyUp += new System.Windows.Input.KeyEventHandler(undistort_KeyDown);
             sdLambda.LostMouseCapture += new System.Windows.Input.MouseEventHandler(undistort_LostMouseCapture);
-            sdIncrease.KeyDown += new System.Windows.Input.KeyEventHandler(undistort_KeyDown);
+            sdIncrease.KeyUp += new System.Windows.Input.KeyEventHandler(undistort_KeyDown);
             sdIncrease.LostMouseCapture += new System.Windows.Input.MouseEventHandler(undistort_LostMouseCapture);
 
             btnDefault.Click += new RoutedEventHandler(btnDefault_Click);
