@@ -21,8 +21,8 @@ namespace DaltaTix
         public WinWatermark()
         {
             InitializeComponent();
-            // The Windows Forms font dialog here only supplies a default font name when the window
-            // loads.
+            // The Windows Forms font dialog supplies the default font name when the window loads,
+            // and the font button shows it.
             fontDialog = new System.Windows.Forms.FontDialog();
             fontDialog.ShowColor = true;
         }
