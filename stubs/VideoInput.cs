@@ -853,7 +853,8 @@ namespace DaltaTix.VideoControl
 		}
 
 		/// <summary>
-		/// Saves in the format the extension names (.bmp, .png, .tif, .gif), JPEG otherwise.
+		/// Saves in the format the extension names (.bmp, .png, .tif, .gif, .pdf as one JPEG page),
+		/// JPEG otherwise.
 		/// </summary>
 		private static void Save(Bitmap bitmap, string filename, float quality)
 		{
@@ -871,6 +872,13 @@ namespace DaltaTix.VideoControl
 					break;
 				case ".gif":
 					bitmap.Save(filename, ImageFormat.Gif);
+					break;
+				case ".pdf":
+					string page = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".jpg");
+					using (FileStream stream = new FileStream(page, FileMode.Create))
+						SaveJpeg(bitmap, stream, quality);
+					DaltaTix.ITextSharp.CreatePdf(filename, new[] { page }, null, null);
+					File.Delete(page);
 					break;
 				default:
 					using (FileStream stream = new FileStream(filename, FileMode.Create))
