@@ -795,6 +795,7 @@ namespace DaltaTix
                     BarcodeInfo[] barResult = null;
                     String[] qrResult = null;
                     String ocrResult = null;
+                    string micrResult = null;
                     Rect ocrRect = Rect.Empty;
                     DataID[] idResult = null; 
                     if (grabsInfo.ext.Equals(".tif"))
@@ -870,7 +871,7 @@ namespace DaltaTix
 
                     if (IsMicrChecked)
                     {
-                        ocrResult = Micr.DoMicr(srcPath);
+                        micrResult = Micr.DoMicr(srcPath);
                     }
 
                     if (IsFun2ndDevice && Is2ndDeviceOpened && grabsInfo.ext != ".pdf")
@@ -941,6 +942,7 @@ namespace DaltaTix
                         data.QrResult = qrResult;
                         data.OcrResult = ocrResult;
                         data.OcrRect = ocrRect;
+                        data.MicrResult = micrResult;
                         data.IdResult = idResult;
                         AddPhotoData(data);
                         if (SelectedTab == 1)
