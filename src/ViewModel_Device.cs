@@ -863,6 +863,7 @@ namespace DaltaTix
 					{
 						string path = System.Environment.CurrentDirectory;
 						string tofile = System.IO.Path.Combine(path, dsImage);
+						System.IO.Directory.CreateDirectory(pathMain);
 						System.IO.File.Copy(tofile, filename, true);
 
 						if (System.IO.File.Exists(filename))
