@@ -396,6 +396,7 @@ namespace DaltaTix {
 				OnPropertyChanged("IsRecordExpanded");
 				OnPropertyChanged("IsWsExpanded");
 				OnPropertyChanged("IsFormSpExpanded");
+				OnPropertyChanged("IsFlipExpanded");
 			}
 		}
 
