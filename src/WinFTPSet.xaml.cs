@@ -29,5 +29,10 @@ namespace DaltaTix
             if (Model.UploadFTP(host, Model.IsAccount, txtPassword.Password))
                 Close();
         }
+
+        private void btnClose_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
     }
 }

@@ -51,5 +51,10 @@ namespace DaltaTix
                 lstNames.Items.Refresh();
             }
         }
+
+        private void btnCancel_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
     }
 }

@@ -44,5 +44,10 @@ namespace DaltaTix
             if (Model.SaveNewParameter(name))
                 Close();
         }
+
+        private void btnCancel_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
     }
 }
