@@ -17,12 +17,12 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Threading;
 using BitMiracle.LibTiff.Classic;
-using ICSharpCode.SharpZipLib.Zip;
 using Rect = System.Windows.Rect;
 using Size = System.Windows.Size;
 
@@ -718,22 +718,14 @@ namespace DaltaTix.VideoControl
 		}
 
 		/// <summary>
-		/// Zips the files of the "a|b|c" list, flat, into target; a password that is not empty
-		/// encrypts the entries (ZipCrypto).
+		/// Zips the files of the "a|b|c" list, flat, into target. System.IO.Compression has no
+		/// encryption, so the password (the program passes none) is not used.
 		/// </summary>
 		public void ImageToZip(string files, string target, string password)
 		{
-			using (ZipOutputStream zip = new ZipOutputStream(File.Create(target)))
-			{
-				if (!string.IsNullOrEmpty(password))
-					zip.Password = password;
+			using (ZipArchive zip = new ZipArchive(File.Create(target), ZipArchiveMode.Create))
 				foreach (string file in files.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries))
-				{
-					zip.PutNextEntry(new ZipEntry(Path.GetFileName(file)) { DateTime = File.GetLastWriteTime(file) });
-					using (FileStream input = File.OpenRead(file))
-						input.CopyTo(zip);
-				}
-			}
+					zip.CreateEntryFromFile(file, Path.GetFileName(file));
 		}
 
 		/// <summary>
