@@ -785,10 +785,16 @@ namespace DaltaTix.VideoControl
 		}
 
 		/// <summary>
-		/// Resamples src from its own DPI to dpi and saves it as dst with that DPI.
+		/// Resamples src from its own DPI to dpi and saves it as dst with that DPI. A grabbed PDF,
+		/// which GDI+ can't read, is kept at the DPI it was grabbed with.
 		/// </summary>
 		public void ResizeGrabbedFileDPI(string src, string dst, Size dpi)
 		{
+			if (Path.GetExtension(src).Equals(".pdf", StringComparison.OrdinalIgnoreCase))
+			{
+				CopyFile(src, dst);
+				return;
+			}
 			using (Bitmap source = Load(src))
 			{
 				int width = Math.Max(1, (int)Math.Round(source.Width * dpi.Width / source.HorizontalResolution));
