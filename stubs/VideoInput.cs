@@ -41,7 +41,7 @@ namespace DaltaTix.VideoControl
 
 		private readonly object gate = new object();
 		private readonly Dictionary<string, object> kept = new Dictionary<string, object>();
-		private IntPtr previewWindow, notifyWindow;
+		private IntPtr notifyWindow;
 		private bool created, opened, playing;
 		private int deviceIndex = -1;
 		private float fovX, fovY;
@@ -61,7 +61,6 @@ namespace DaltaTix.VideoControl
 
 		public void CreateInput(IntPtr hwnd)
 		{
-			previewWindow = hwnd;
 			created = true;
 		}
 
@@ -118,7 +117,6 @@ namespace DaltaTix.VideoControl
 		{
 			CloseDevice();
 			created = false;
-			previewWindow = IntPtr.Zero;
 		}
 
 		public bool IsCamOpened { get { return opened; } }
