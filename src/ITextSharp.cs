@@ -24,7 +24,7 @@ namespace DaltaTix
                 PdfWriter.GetInstance(document, stream);
                 for (int i = 0; i < files.Length; i++)
                 {
-                    Image image = Image.GetInstance(files[i]);
+                    Image image = Image.GetInstance(File.ReadAllBytes(files[i]));
                     if (image.DpiX > 0 && image.DpiY > 0)
                         image.ScaleAbsolute(image.Width * 72f / image.DpiX, image.Height * 72f / image.DpiY);
                     else

@@ -15,7 +15,8 @@ public class ITextSharpTests
         {
             using var bitmap = new SKBitmap(size, 100);
             bitmap.Erase(SKColors.Teal);
-            string file = Path.GetTempFileName() + ".png";
+            // A name with "%41" in it is a plain file name, not an escaped "A".
+            string file = Path.GetTempFileName() + "%41.png";
             File.WriteAllBytes(file, bitmap.Encode(SKEncodedImageFormat.Png, 100).ToArray());
             files.Add(file);
         }
