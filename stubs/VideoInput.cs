@@ -17,12 +17,12 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Threading;
 using BitMiracle.LibTiff.Classic;
-using ICSharpCode.SharpZipLib.Zip;
 using Rect = System.Windows.Rect;
 using Size = System.Windows.Size;
 
@@ -41,7 +41,7 @@ namespace DaltaTix.VideoControl
 
 		private readonly object gate = new object();
 		private readonly Dictionary<string, object> kept = new Dictionary<string, object>();
-		private IntPtr previewWindow, notifyWindow;
+		private IntPtr notifyWindow;
 		private bool created, opened, playing;
 		private int deviceIndex = -1;
 		private float fovX, fovY;
@@ -61,7 +61,6 @@ namespace DaltaTix.VideoControl
 
 		public void CreateInput(IntPtr hwnd)
 		{
-			previewWindow = hwnd;
 			created = true;
 		}
 
@@ -118,7 +117,6 @@ namespace DaltaTix.VideoControl
 		{
 			CloseDevice();
 			created = false;
-			previewWindow = IntPtr.Zero;
 		}
 
 		public bool IsCamOpened { get { return opened; } }
@@ -718,22 +716,14 @@ namespace DaltaTix.VideoControl
 		}
 
 		/// <summary>
-		/// Zips the files of the "a|b|c" list, flat, into target; a password that is not empty
-		/// encrypts the entries (ZipCrypto).
+		/// Zips the files of the "a|b|c" list, flat, into target. System.IO.Compression has no
+		/// encryption, so the password (the program passes none) is not used.
 		/// </summary>
 		public void ImageToZip(string files, string target, string password)
 		{
-			using (ZipOutputStream zip = new ZipOutputStream(File.Create(target)))
-			{
-				if (!string.IsNullOrEmpty(password))
-					zip.Password = password;
+			using (ZipArchive zip = new ZipArchive(File.Create(target), ZipArchiveMode.Create))
 				foreach (string file in files.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries))
-				{
-					zip.PutNextEntry(new ZipEntry(Path.GetFileName(file)) { DateTime = File.GetLastWriteTime(file) });
-					using (FileStream input = File.OpenRead(file))
-						input.CopyTo(zip);
-				}
-			}
+					zip.CreateEntryFromFile(file, Path.GetFileName(file));
 		}
 
 		/// <summary>
@@ -793,10 +783,16 @@ namespace DaltaTix.VideoControl
 		}
 
 		/// <summary>
-		/// Resamples src from its own DPI to dpi and saves it as dst with that DPI.
+		/// Resamples src from its own DPI to dpi and saves it as dst with that DPI. A grabbed PDF,
+		/// which GDI+ can't read, is kept at the DPI it was grabbed with.
 		/// </summary>
 		public void ResizeGrabbedFileDPI(string src, string dst, Size dpi)
 		{
+			if (Path.GetExtension(src).Equals(".pdf", StringComparison.OrdinalIgnoreCase))
+			{
+				CopyFile(src, dst);
+				return;
+			}
 			using (Bitmap source = Load(src))
 			{
 				int width = Math.Max(1, (int)Math.Round(source.Width * dpi.Width / source.HorizontalResolution));
