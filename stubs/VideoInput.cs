@@ -5,8 +5,8 @@
  * the source rect, scaled to the grabbed DPI, flipped and rotated, grey in any colour mode but 0,
  * saved with its DPI in the format its extension names. The preview window is left blank; while
  * playing, a preview frame goes to the frame callback twice a second. Auto-grab posts message 1369
- * with the grab's index to the notify window; a recording is the frames as JPEGs one after another
- * (MJPEG). The file work (PDF, TIFF, ZIP, merge, rotate, resize, colour dialog) is done for real;
+ * with the grab's index to the notify window; a recording is the frames as JPEGs in an AVI
+ * (MJPG). The file work (PDF, TIFF, ZIP, merge, rotate, resize, colour dialog) is done for real;
  * what only the SDK's own models do (OCR, text-direction rotation, Hough deskew) is left out: DoOCR
  * returns "", the RotateGrabbedFileBy* copy the file, HoughDeskew keeps the single page. The image
  * processing settings are kept and not applied.
@@ -56,6 +56,8 @@ namespace DaltaTix.VideoControl
 		private Bitmap lastFrame;
 		private Timer autoGrabTimer, recordTimer, previewTimer;
 		private FileStream recordStream;
+		private List<int> recordFrames;
+		private System.Drawing.Size recordSize;
 
 		#region Device
 
@@ -368,12 +370,19 @@ namespace DaltaTix.VideoControl
 		}
 
 		/// <summary>
-		/// Writes a JPEG frame to the file ten times a second until StopDeviceRecord.
+		/// Records ten frames a second, as JPEGs in an AVI (MJPG), until StopDeviceRecord.
 		/// </summary>
 		public void StartDeviceRecord(string filename)
 		{
 			StopDeviceRecord();
-			recordStream = new FileStream(filename, FileMode.Create);
+			lock (gate)
+			{
+				using (Bitmap first = CreateFrame())
+					recordSize = first.Size;
+				recordFrames = new List<int>();
+				recordStream = new FileStream(filename, FileMode.Create);
+				WriteAviHeader(4);
+			}
 			recordTimer = new Timer(state =>
 			{
 				lock (gate)
@@ -381,7 +390,17 @@ namespace DaltaTix.VideoControl
 					if (recordStream == null || !playing)
 						return;
 					using (Bitmap frame = CreateFrame())
-						SaveJpeg(frame, recordStream, JpegQuality);
+					using (MemoryStream jpeg = new MemoryStream())
+					{
+						SaveJpeg(frame, jpeg, JpegQuality);
+						BinaryWriter writer = new BinaryWriter(recordStream);
+						writer.Write(System.Text.Encoding.ASCII.GetBytes("00dc"));
+						writer.Write((int)jpeg.Length);
+						jpeg.WriteTo(recordStream);
+						if (jpeg.Length % 2 == 1)
+							recordStream.WriteByte(0);
+						recordFrames.Add((int)jpeg.Length);
+					}
 				}
 			}, null, 0, 100);
 		}
@@ -396,11 +415,54 @@ namespace DaltaTix.VideoControl
 			recordTimer.Dispose();
 			lock (gate)
 			{
+				long moviEnd = recordStream.Length;
+				BinaryWriter writer = new BinaryWriter(recordStream);
+				writer.Write(System.Text.Encoding.ASCII.GetBytes("idx1"));
+				writer.Write(recordFrames.Count * 16);
+				int offset = 4;
+				foreach (int size in recordFrames)
+				{
+					writer.Write(System.Text.Encoding.ASCII.GetBytes("00dc"));
+					writer.Write(0x10);
+					writer.Write(offset);
+					writer.Write(size);
+					offset += 8 + size + size % 2;
+				}
+				WriteAviHeader(moviEnd - 220);
 				string filename = recordStream.Name;
 				recordStream.Dispose();
 				recordStream = null;
 				return filename;
 			}
+		}
+
+		/// <summary>
+		/// Writes the AVI's headers, 224 bytes at the start of the file, up to the movi list's data.
+		/// </summary>
+		private void WriteAviHeader(long moviSize)
+		{
+			BinaryWriter writer = new BinaryWriter(recordStream);
+			Action<string> tag = name => writer.Write(System.Text.Encoding.ASCII.GetBytes(name));
+			int width = recordSize.Width, height = recordSize.Height, frames = recordFrames.Count;
+			long length = Math.Max(recordStream.Length, 224);
+			recordStream.Position = 0;
+			tag("RIFF"); writer.Write((int)(length - 8)); tag("AVI ");
+			tag("LIST"); writer.Write(192); tag("hdrl");
+			tag("avih"); writer.Write(56);
+			foreach (int value in new[] { 100000, 0, 0, 0x10, frames, 0, 1, 0, width, height, 0, 0, 0, 0 })
+				writer.Write(value);
+			tag("LIST"); writer.Write(116); tag("strl");
+			tag("strh"); writer.Write(56); tag("vids"); tag("MJPG");
+			foreach (int value in new[] { 0, 0, 0, 1, 10, 0, frames, 0, -1, 0 })
+				writer.Write(value);
+			foreach (short value in new short[] { 0, 0, (short)width, (short)height })
+				writer.Write(value);
+			tag("strf"); writer.Write(40); writer.Write(40); writer.Write(width); writer.Write(height);
+			writer.Write((short)1); writer.Write((short)24); tag("MJPG"); writer.Write(width * height * 3);
+			writer.Write(new byte[16]);
+			tag("LIST"); writer.Write((int)moviSize); tag("movi");
+			writer.Flush();
+			recordStream.Position = recordStream.Length;
 		}
 
 		#endregion
