@@ -3,8 +3,8 @@
  * keeps the device state and every setting the program hands it. A grab writes a plain generated
  * frame (paper colour, a mark in the top-left corner) of the current size: the format, cropped by
  * the source rect, scaled to the grabbed DPI, flipped and rotated, grey in any colour mode but 0,
- * saved with its DPI in the format its extension names. The preview window is left blank; while
- * playing, a preview frame goes to the frame callback twice a second. Auto-grab posts message 1369
+ * saved with its DPI in the format its extension names. While playing, a frame is shown in the
+ * preview window and handed to the frame callback twice a second. Auto-grab posts message 1369
  * with the grab's index to the notify window; a recording is the frames as JPEGs in an AVI
  * (MJPG). The file work (PDF, TIFF, ZIP, merge, rotate, resize, colour dialog) is done for real;
  * what only the SDK's own models do (OCR, text-direction rotation, Hough deskew) is left out: DoOCR
@@ -41,7 +41,7 @@ namespace DaltaTix.VideoControl
 
 		private readonly object gate = new object();
 		private readonly Dictionary<string, object> kept = new Dictionary<string, object>();
-		private IntPtr notifyWindow;
+		private IntPtr previewWindow, notifyWindow;
 		private bool created, opened, playing;
 		private int deviceIndex = -1;
 		private float fovX, fovY;
@@ -63,6 +63,7 @@ namespace DaltaTix.VideoControl
 
 		public void CreateInput(IntPtr hwnd)
 		{
+			previewWindow = hwnd;
 			created = true;
 		}
 
@@ -86,17 +87,23 @@ namespace DaltaTix.VideoControl
 		}
 
 		/// <summary>
-		/// While playing, hands a preview frame to the frame callback twice a second.
+		/// While playing, shows a frame in the preview window and hands it to the frame callback
+		/// twice a second.
 		/// </summary>
 		private void PreviewFrame()
 		{
 			lock (gate)
 			{
-				FrameCallback callback = frameCallback;
-				if (!playing || callback == null)
+				if (!playing)
 					return;
-				using (Bitmap frame = CreateFrame())
+				using (Bitmap frame = CreateFrame(false))
 				{
+					if (previewWindow != IntPtr.Zero)
+						using (Graphics g = Graphics.FromHwnd(previewWindow))
+							g.DrawImage(frame, g.VisibleClipBounds);
+					FrameCallback callback = frameCallback;
+					if (callback == null)
+						return;
 					BitmapData data = frame.LockBits(new Rectangle(0, 0, frame.Width, frame.Height), ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
 					callback(data.Scan0, data.Width, data.Height, 3, data.Stride, IntPtr.Zero);
 					frame.UnlockBits(data);
@@ -119,6 +126,7 @@ namespace DaltaTix.VideoControl
 		{
 			CloseDevice();
 			created = false;
+			previewWindow = IntPtr.Zero;
 		}
 
 		public bool IsCamOpened { get { return opened; } }
@@ -304,12 +312,15 @@ namespace DaltaTix.VideoControl
 			return true;
 		}
 
-		private Bitmap CreateFrame()
+		/// <summary>
+		/// A frame of the format cropped by the source rect; a grabbed one is scaled to the grabbed DPI.
+		/// </summary>
+		private Bitmap CreateFrame(bool grabbed = true)
 		{
 			Size format = GetDeviceFormat();
 			Size dpi = GetDeviceDPI();
-			double scaleX = grabbedDpi.Width > 0 && dpi.Width > 0 ? grabbedDpi.Width / dpi.Width : 1;
-			double scaleY = grabbedDpi.Height > 0 && dpi.Height > 0 ? grabbedDpi.Height / dpi.Height : 1;
+			double scaleX = grabbed && grabbedDpi.Width > 0 && dpi.Width > 0 ? grabbedDpi.Width / dpi.Width : 1;
+			double scaleY = grabbed && grabbedDpi.Height > 0 && dpi.Height > 0 ? grabbedDpi.Height / dpi.Height : 1;
 			int width = Math.Max(1, (int)Math.Round(format.Width * srcRect.Width * scaleX));
 			int height = Math.Max(1, (int)Math.Round(format.Height * srcRect.Height * scaleY));
 
@@ -377,7 +388,7 @@ namespace DaltaTix.VideoControl
 			StopDeviceRecord();
 			lock (gate)
 			{
-				using (Bitmap first = CreateFrame())
+				using (Bitmap first = CreateFrame(false))
 					recordSize = first.Size;
 				recordFrames = new List<int>();
 				recordStream = new FileStream(filename, FileMode.Create);
@@ -389,7 +400,7 @@ namespace DaltaTix.VideoControl
 				{
 					if (recordStream == null || !playing)
 						return;
-					using (Bitmap frame = CreateFrame())
+					using (Bitmap frame = CreateFrame(false))
 					using (MemoryStream jpeg = new MemoryStream())
 					{
 						SaveJpeg(frame, jpeg, JpegQuality);
