@@ -54,6 +54,7 @@ namespace DaltaTix.VideoControl
 		private DevicePropertices propertices = new DevicePropertices(7, 10);
 		private FrameCallback frameCallback;
 		private Bitmap lastFrame;
+		private BarcodeInfo[] lastScan;
 		private Timer autoGrabTimer, recordTimer, previewTimer;
 		private FileStream recordStream;
 		private List<int> recordFrames;
@@ -284,6 +285,7 @@ namespace DaltaTix.VideoControl
 					if (lastFrame != null)
 						lastFrame.Dispose();
 					lastFrame = frame;
+					lastScan = null;
 					return true;
 				}
 				catch (Exception)
@@ -656,12 +658,17 @@ namespace DaltaTix.VideoControl
 			return ScanLastFrame().Where(b => b.CodeType == 6).Select(b => b.Barcode).ToArray();
 		}
 
+		/// <summary>
+		/// The codes in the last grabbed frame, scanned once a frame (the barcode and QR results share it).
+		/// </summary>
 		private BarcodeInfo[] ScanLastFrame()
 		{
 			lock (gate)
 			{
 				if (lastFrame == null)
 					return new BarcodeInfo[0];
+				if (lastScan != null)
+					return lastScan;
 				BitmapData data = lastFrame.LockBits(new Rectangle(0, 0, lastFrame.Width, lastFrame.Height), ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
 				byte[] dib = BarcodeR.CreateDIB(data.Scan0, data.Width, data.Height, 3, data.Stride);
 				lastFrame.UnlockBits(data);
@@ -676,7 +683,7 @@ namespace DaltaTix.VideoControl
 					int type = reader.GetBarcodeType(i);
 					infos[i] = new BarcodeInfo { Barcode = text, BarcodeText = text, Position = rect, CodeType = type, CodeTypeName = reader.GetBarcodeTypeName(type) };
 				}
-				return infos;
+				return lastScan = infos;
 			}
 		}
 
