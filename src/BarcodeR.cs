@@ -41,9 +41,10 @@ namespace DaltaTix
         }
 
         /// <summary>
-        /// Reads the codes in a DIB made by CreateDIB and returns how many it found.
+        /// Reads the codes in a DIB made by CreateDIB and returns how many it found; characterSet,
+        /// when given, decodes the codes' bytes that name no encoding of their own.
         /// </summary>
-        public int ScanBarcodeFromBuffer(byte[] dib)
+        public int ScanBarcodeFromBuffer(byte[] dib, string characterSet = null)
         {
             int header = BitConverter.ToInt32(dib, 0);
             int width = BitConverter.ToInt32(dib, 4);
@@ -53,7 +54,9 @@ namespace DaltaTix
             byte[] pixels = new byte[width * 3 * height];
             for (int y = 0; y < height; y++)
                 Buffer.BlockCopy(dib, header + (height - 1 - y) * stride, pixels, y * width * 3, width * 3);
-            results = new BarcodeReaderGeneric().DecodeMultiple(pixels, width, height, RGBLuminanceSource.BitmapFormat.BGR24) ?? new Result[0];
+            BarcodeReaderGeneric reader = new BarcodeReaderGeneric();
+            reader.Options.CharacterSet = characterSet;
+            results = reader.DecodeMultiple(pixels, width, height, RGBLuminanceSource.BitmapFormat.BGR24) ?? new Result[0];
             return results.Length;
         }
 

@@ -1,7 +1,7 @@
 /*
- * Behind the printer window: the files to print, the printer chosen from the installed ones and
- * the number of copies. Print sends each file to the chosen printer as one page, scaled to fit the
- * page's margins and centred on it.
+ * Behind the printer window: the files to print and the printer chosen from the installed ones.
+ * Print sends each file to the chosen printer as one page, scaled to fit the page's margins and
+ * centred on it.
  */
 using System;
 using System.Collections.Generic;
@@ -17,7 +17,6 @@ namespace DaltaTix
         private string[] printFiles;
         private List<string> printers;
         private string selectedPrinter;
-        private int copies = 1;
 
         public List<string> Printers
         {
@@ -31,17 +30,6 @@ namespace DaltaTix
             set { selectedPrinter = value; OnPropertyChanged("SelectedPrinter"); }
         }
 
-        public int Copies
-        {
-            get { return copies; }
-            set { if (value < 1) return; copies = value; OnPropertyChanged("Copies"); }
-        }
-
-        public int FileCount
-        {
-            get { return printFiles == null ? 0 : printFiles.Length; }
-        }
-
         /// <summary>
         /// Takes the files for the next print and reads the installed printers again; the chosen
         /// printer stays when it is still there, otherwise the default printer is chosen.
@@ -49,7 +37,6 @@ namespace DaltaTix
         public void SetPrintFile(string[] files)
         {
             printFiles = files;
-            OnPropertyChanged("FileCount");
             Printers = PrinterSettings.InstalledPrinters.Cast<string>().ToList();
             if (!Printers.Contains(SelectedPrinter))
                 SelectedPrinter = new PrinterSettings().PrinterName;
@@ -57,15 +44,11 @@ namespace DaltaTix
 
         public void Print()
         {
-            if (FileCount == 0)
-                return;
             int index = 0;
             using (PrintDocument document = new PrintDocument())
             {
                 document.DocumentName = Path.GetFileName(printFiles[0]);
                 document.PrinterSettings.PrinterName = selectedPrinter;
-                document.PrinterSettings.Copies = (short)copies;
-                document.PrinterSettings.Collate = true;
                 document.PrintPage += (sender, e) =>
                 {
                     using (Image image = Image.FromFile(printFiles[index]))

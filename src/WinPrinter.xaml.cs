@@ -1,6 +1,6 @@
 /*
- * Printer window, shown with ShowDialog over a ModelPrint DataContext: pick the printer and the
- * number of copies. Print prints and closes; a failure is shown and the window stays open.
+ * Printer window, shown with ShowDialog over a ModelPrint DataContext: pick the printer. Print
+ * prints and closes; a failure is shown and the window stays open.
  */
 using System;
 using System.Windows;

@@ -35,8 +35,6 @@ namespace SimpleJSON
                 return double.TryParse(value as string, NumberStyles.Float, CultureInfo.InvariantCulture, out d) ? d : 0;
             }
         }
-
-        public override string ToString() => value == null ? "" : Convert.ToString(value, CultureInfo.InvariantCulture);
     }
 
     public static class JSON

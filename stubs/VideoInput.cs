@@ -1,15 +1,15 @@
 /*
  * Stand-in for the document camera and its SDK. It offers one camera with a few MJPG formats and
- * keeps the device state and every setting the program hands it. A grab writes a plain generated
- * frame (paper colour, a mark in the top-left corner) of the current size: the format, cropped by
- * the source rect, scaled to the grabbed DPI, flipped and rotated, grey in any colour mode but 0,
- * saved with its DPI in the format its extension names. While playing, a frame is shown in the
- * preview window and handed to the frame callback twice a second. Auto-grab posts message 1369
- * with the grab's index to the notify window; a recording is the frames as JPEGs in an AVI
- * (MJPG). The file work (PDF, TIFF, ZIP, merge, rotate, resize, colour dialog) is done for real;
- * what only the SDK's own models do (OCR, text-direction rotation, Hough deskew) is left out: DoOCR
- * returns "", the RotateGrabbedFileBy* copy the file, HoughDeskew keeps the single page. The image
- * processing settings are kept and not applied.
+ * keeps the device state. A grab writes a plain generated frame (paper colour, a mark in the
+ * top-left corner) of the current size: the format, cropped by the source rect, scaled to the
+ * grabbed DPI, flipped and rotated, grey in any colour mode but 0, saved with its DPI in the format
+ * its extension names. While playing, a frame is shown in the preview window and handed to the frame
+ * callback twice a second. Auto-grab posts message 1369 with the grab's index to the notify window;
+ * a recording is the frames as JPEGs in an AVI (MJPG). The file work (PDF, TIFF, ZIP, merge, rotate,
+ * resize, colour dialog) is done for real; what only the SDK's own models do (OCR, text-direction
+ * rotation, Hough deskew) is left out: DoOCR returns "", the RotateGrabbedFileBy* copy the file,
+ * HoughDeskew keeps the single page. The image processing settings are taken and not applied; codes
+ * are read in the QR code page it was handed.
  */
 using System;
 using System.Collections.Generic;
@@ -40,7 +40,6 @@ namespace DaltaTix.VideoControl
 		private static readonly string[] formats = { "2592 x 1944, MJPG", "2048 x 1536, MJPG", "1600 x 1200, MJPG", "1280 x 960, MJPG", "640 x 480, MJPG" };
 
 		private readonly object gate = new object();
-		private readonly Dictionary<string, object> kept = new Dictionary<string, object>();
 		private IntPtr previewWindow, notifyWindow;
 		private bool created, opened, playing;
 		private int deviceIndex = -1;
@@ -48,7 +47,7 @@ namespace DaltaTix.VideoControl
 		private Rect srcRect = new Rect(0, 0, 1, 1), maskRect;
 		private Size grabbedDpi;
 		private bool flipX, flipY, tiffLzw, aec = true, customExposure, barcode, qrcode;
-		private int exposureLevel;
+		private int exposureLevel, qrCodePage = 65001;
 		private EnhanceParameter enhance;
 		private WhiteBalance balance;
 		private DevicePropertices propertices = new DevicePropertices(7, 10);
@@ -189,7 +188,6 @@ namespace DaltaTix.VideoControl
 
 		public void SetDeviceFormatScale(float scaleX, float scaleY)
 		{
-			Keep(new[] { scaleX, scaleY });
 		}
 
 		/// <summary>
@@ -374,12 +372,10 @@ namespace DaltaTix.VideoControl
 
 		public void SetDeviceRecordCodec(string codec)
 		{
-			Keep(codec);
 		}
 
 		public void SetDeviceRecordBitrate(int bitrate)
 		{
-			Keep(bitrate);
 		}
 
 		/// <summary>
@@ -542,7 +538,6 @@ namespace DaltaTix.VideoControl
 		public void SetDeviceCustomExposure(bool enable, int low, int high)
 		{
 			customExposure = enable;
-			Keep(new[] { low, high });
 		}
 
 		public bool GetDeviceCustomExposureEnable()
@@ -564,44 +559,43 @@ namespace DaltaTix.VideoControl
 
 		public bool WatermarkEnable { get; set; }
 
-		public void SetBinarizeAdaptive(float rate, int x, int y, int low, int high) { Keep(new object[] { rate, x, y, low, high }); }
-		public void SetColorPreview(bool enable) { Keep(enable); }
-		public void SetDeskewPreview(bool enable) { Keep(enable); }
-		public void SetDeskewTwoPass(bool enable) { Keep(enable); }
-		public void SetDeviceDeskew(bool enable) { Keep(enable); }
-		public void SetDeviceDeskewSetting(int method, int reserveX, int reserveY) { Keep(new[] { method, reserveX, reserveY }); }
-		public void SetDeviceBackground(bool enable) { Keep(enable); }
-		public void LoadDeviceBackgroundFile(string filename) { Keep(filename); }
-		public void SetDeviceCleanBackground(bool enable) { Keep(enable); }
-		public void SetDeviceCleanBackgroundThreshold(float threshold) { Keep(threshold); }
-		public void SetDeviceCleanBackgroundThreshold2(float threshold) { Keep(threshold); }
-		public void SetDeviceCleanFinger(bool enable) { Keep(enable); }
-		public void SetCleanFingerSettings(int blue, int red, int range, double distance) { Keep(new object[] { blue, red, range, distance }); }
-		public void SetDeviceCleanShadow(bool enable) { Keep(enable); }
-		public void SetDeviceCorrectCurve(bool enable) { Keep(enable); }
-		public void SetDeviceFillBorder(bool enable) { Keep(enable); }
-		public void SetDeviceFillHole(bool enable) { Keep(enable); }
-		public void SetDeviceMugshot(bool enable) { Keep(enable); }
-		public void SetDeviceMugshotThreshold(int threshold) { Keep(threshold); }
-		public void SetDeviceColorFilter(int color, int alpha) { Keep(new[] { color, alpha }); }
-		public void SetDeviceUndistort(bool enable) { Keep(enable); }
-		public void SetDeviceUndistortTrapezoid(double lambda, double increase) { Keep(new[] { lambda, increase }); }
-		public void SetDeviceRuler(bool enable) { Keep(enable); }
-		public void LoadDeviceRulerFile(string filename) { Keep(filename); }
-		public void SetGrabChessOnly(bool enable) { Keep(enable); }
-		public void SetDeviceWatermark(string content, string fontName, Rect rect, float fontSize, int color, int alpha) { Keep(new object[] { content, fontName, rect, fontSize, color, alpha }); }
-		public void SetDeviceWatermarkImage(string filename, Rect rect, int alpha) { Keep(new object[] { filename, rect, alpha }); }
-		public void SetDeviceWatermarkAlign(int align) { Keep(align); }
-		public void SetDeviceLEDControl(int index) { Keep(index); }
-		public void SetAutoRotateDir(string path) { Keep(path); }
-		public void SetTypefaceAnnSettings(int amount, int resize) { Keep(new[] { amount, resize }); }
-		public void SetTypefaceRadicalSettings(int amount) { Keep(amount); }
-		public void SetWorkerThread(bool enable) { Keep(enable); }
-		public void SetQRcodeEncoding(int codePage) { Keep(codePage); }
+		public void SetBinarizeAdaptive(float rate, int x, int y, int low, int high) { }
+		public void SetColorPreview(bool enable) { }
+		public void SetDeskewPreview(bool enable) { }
+		public void SetDeskewTwoPass(bool enable) { }
+		public void SetDeviceDeskew(bool enable) { }
+		public void SetDeviceDeskewSetting(int method, int reserveX, int reserveY) { }
+		public void SetDeviceBackground(bool enable) { }
+		public void LoadDeviceBackgroundFile(string filename) { }
+		public void SetDeviceCleanBackground(bool enable) { }
+		public void SetDeviceCleanBackgroundThreshold(float threshold) { }
+		public void SetDeviceCleanBackgroundThreshold2(float threshold) { }
+		public void SetDeviceCleanFinger(bool enable) { }
+		public void SetCleanFingerSettings(int blue, int red, int range, double distance) { }
+		public void SetDeviceCleanShadow(bool enable) { }
+		public void SetDeviceCorrectCurve(bool enable) { }
+		public void SetDeviceFillBorder(bool enable) { }
+		public void SetDeviceFillHole(bool enable) { }
+		public void SetDeviceMugshot(bool enable) { }
+		public void SetDeviceMugshotThreshold(int threshold) { }
+		public void SetDeviceColorFilter(int color, int alpha) { }
+		public void SetDeviceUndistort(bool enable) { }
+		public void SetDeviceUndistortTrapezoid(double lambda, double increase) { }
+		public void SetDeviceRuler(bool enable) { }
+		public void LoadDeviceRulerFile(string filename) { }
+		public void SetGrabChessOnly(bool enable) { }
+		public void SetDeviceWatermark(string content, string fontName, Rect rect, float fontSize, int color, int alpha) { }
+		public void SetDeviceWatermarkImage(string filename, Rect rect, int alpha) { }
+		public void SetDeviceWatermarkAlign(int align) { }
+		public void SetDeviceLEDControl(int index) { }
+		public void SetAutoRotateDir(string path) { }
+		public void SetTypefaceAnnSettings(int amount, int resize) { }
+		public void SetTypefaceRadicalSettings(int amount) { }
+		public void SetWorkerThread(bool enable) { }
+		public void SetQRcodeEncoding(int codePage) { qrCodePage = codePage; }
 
 		public bool SetDeviceSensorGPIOLight(int index)
 		{
-			Keep(index);
 			return true;
 		}
 
@@ -620,12 +614,6 @@ namespace DaltaTix.VideoControl
 			tiffLzw = enable;
 		}
 
-		private void Keep(object value, [System.Runtime.CompilerServices.CallerMemberName] string name = "")
-		{
-			lock (kept)
-				kept[name] = value;
-		}
-
 		#endregion
 
 		#region Recognition
@@ -639,7 +627,8 @@ namespace DaltaTix.VideoControl
 		}
 
 		/// <summary>
-		/// The codes BarcodeR finds in the last grabbed frame; none while barcodes are off.
+		/// The codes BarcodeR finds in the last grabbed frame, read in the code page SetQRcodeEncoding
+		/// was handed; none while barcodes are off.
 		/// </summary>
 		public BarcodeInfo[] GetBarcodeResult()
 		{
@@ -674,14 +663,14 @@ namespace DaltaTix.VideoControl
 				lastFrame.UnlockBits(data);
 
 				BarcodeR reader = new BarcodeR();
-				BarcodeInfo[] infos = new BarcodeInfo[reader.ScanBarcodeFromBuffer(dib)];
+				BarcodeInfo[] infos = new BarcodeInfo[reader.ScanBarcodeFromBuffer(dib, System.Text.Encoding.GetEncoding(qrCodePage).WebName)];
 				for (int i = 0; i < infos.Length; i++)
 				{
 					Rect rect = reader.GetBarcodePosition(i);
 					rect.Y = lastFrame.Height - rect.Top;
 					string text = reader.GetBarcodeString(i);
 					int type = reader.GetBarcodeType(i);
-					infos[i] = new BarcodeInfo { Barcode = text, BarcodeText = text, Position = rect, CodeType = type, CodeTypeName = reader.GetBarcodeTypeName(type) };
+					infos[i] = new BarcodeInfo { Barcode = text, Position = rect, CodeType = type, CodeTypeName = reader.GetBarcodeTypeName(type) };
 				}
 				return lastScan = infos;
 			}

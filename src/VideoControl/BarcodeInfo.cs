@@ -1,5 +1,6 @@
 /*
- * One barcode found in a frame: its text, where it lies, and its type (6 is a QR code).
+ * One barcode found in a frame: its text (Barcode and BarcodeText name the same value), where it
+ * lies, and its type (6 is a QR code).
  */
 using System.Windows;
 
@@ -8,7 +9,7 @@ namespace DaltaTix.VideoControl
 	public class BarcodeInfo
 	{
 		public string Barcode { get; set; }
-		public string BarcodeText { get; set; }
+		public string BarcodeText { get => Barcode; set => Barcode = value; }
 		public Rect Position { get; set; }
 		public int CodeType { get; set; }
 		public string CodeTypeName { get; set; }

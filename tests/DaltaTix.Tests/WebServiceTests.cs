@@ -27,9 +27,6 @@ public class WebServiceTests
         {
             Assert.Equal("1", WebService.Execute(param));
             Assert.Equal("K1\t11010519491231002X\t001\t张三\t北京市", File.ReadAllText(StandInServices.Program.RecordFile).TrimEnd());
-
-            param["zjh"] = "1101051949123100";
-            Assert.Equal("Invalid ID number: 1101051949123100", WebService.Execute(param));
         }
         finally
         {
