@@ -182,20 +182,20 @@ namespace DaltaTix
 
 				Model.WMarkContent = Model.ConfigParameter["WMarkContent"];
 				Model.WMarkColor = (Color)ColorConverter.ConvertFromString(Model.ConfigParameter["WMarkColor"]);
-				Model.WMarkTop = (int)(Convert.ToDouble(Model.ConfigParameter["WMarkTop"]) * 100);
-				Model.WMarkLeft = (int)(Convert.ToDouble(Model.ConfigParameter["WMarkLeft"]) * 100);
-				Model.WMarkWidth = (int)(Convert.ToDouble(Model.ConfigParameter["WMarkWidth"]) * 100);
-				Model.WMarkHeight = (int)(Convert.ToDouble(Model.ConfigParameter["WMarkHeight"]) * 100);
+				Model.WMarkTop = (int)Math.Round(Convert.ToDouble(Model.ConfigParameter["WMarkTop"]) * 100);
+				Model.WMarkLeft = (int)Math.Round(Convert.ToDouble(Model.ConfigParameter["WMarkLeft"]) * 100);
+				Model.WMarkWidth = (int)Math.Round(Convert.ToDouble(Model.ConfigParameter["WMarkWidth"]) * 100);
+				Model.WMarkHeight = (int)Math.Round(Convert.ToDouble(Model.ConfigParameter["WMarkHeight"]) * 100);
 				Model.WMarkFont = Model.ConfigParameter["WMarkFont"];
 				Model.WMarkSize = Convert.ToInt16(Model.ConfigParameter["WMarkSize"]);
 				Model.WMarkOpacity = Convert.ToInt16(Model.ConfigParameter["WMarkOpacity"]);
 				Model.WMarkAlign = Convert.ToInt16(Model.ConfigParameter["WMarkAlign"]);
 				Model.WMergeAlign = Convert.ToInt16(Model.ConfigParameter["WMergeAlign"]);
 				Model.WMarkImgPath = Model.ConfigParameter["WMarkImgPath"];
-				Model.WMarkImgTop = (int)(Convert.ToDouble(Model.ConfigParameter["WMarkImgTop"]) * 100);
-				Model.WMarkImgLeft = (int)(Convert.ToDouble(Model.ConfigParameter["WMarkImgLeft"]) * 100);
-				Model.WMarkImgWidth = (int)(Convert.ToDouble(Model.ConfigParameter["WMarkImgWidth"]) * 100);
-				Model.WMarkImgHeight = (int)(Convert.ToDouble(Model.ConfigParameter["WMarkImgHeight"]) * 100);
+				Model.WMarkImgTop = (int)Math.Round(Convert.ToDouble(Model.ConfigParameter["WMarkImgTop"]) * 100);
+				Model.WMarkImgLeft = (int)Math.Round(Convert.ToDouble(Model.ConfigParameter["WMarkImgLeft"]) * 100);
+				Model.WMarkImgWidth = (int)Math.Round(Convert.ToDouble(Model.ConfigParameter["WMarkImgWidth"]) * 100);
+				Model.WMarkImgHeight = (int)Math.Round(Convert.ToDouble(Model.ConfigParameter["WMarkImgHeight"]) * 100);
 				Model.WMarkImgOpacity = Convert.ToInt16(Model.ConfigParameter["WMarkImgOpacity"]);
 
 				Model.AG_StableLow = Convert.ToInt16(Model.ConfigParameter["AG_StableLow"]);

@@ -171,7 +171,8 @@ namespace DaltaTix
             {
                 return _HistroyDelete ?? (_HistroyDelete = new RelayCommand(arg =>
                     {
-                        HistroyDelete();
+                        deleteDialog = new DeleteAllFileDialog(Lang == 1 ? msgDeleteFile1 : Lang == 2 ? msgDeleteFile2 : msgDeleteFile0, true, HistroyDelete) { Owner = ParentWin };
+                        deleteDialog.ShowDialog();
                     }));
             }
         }

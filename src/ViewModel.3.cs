@@ -270,6 +270,7 @@ namespace DaltaTix {
 		/// <param name="ext"></param>
 		/// <returns></returns>
 		public string GetNextFilename(string ext) {
+			dirFolder.Create();
 			dirFolder.Refresh();
 			string dateText = string.Format("{0:yyyyMMddhhmmss}", DateTime.Now);
 			string rootname = FileHeader.Replace("{Date}", dateText);

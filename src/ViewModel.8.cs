@@ -159,6 +159,7 @@ namespace DaltaTix
                 catch (Exception ex)
                 {
                     MessageBox.Show(ex.Message);
+                    canSnapshot = true;
                     return;
                 }
             }
@@ -324,11 +325,13 @@ namespace DaltaTix
                         {
                             if (index == 0)
                             {
+                                File.Delete(ticket.filename);
                                 fNext.MoveTo(ticket.filename);
                             }
                             else
                             {
                                 ticket.filename = GetNextFilename(SelectedFormat);
+                                File.Delete(ticket.filename);
                                 fNext.MoveTo(ticket.filename);
                             }
                             index++;

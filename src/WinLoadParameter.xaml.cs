@@ -1,7 +1,8 @@
 /*
  * Picks one of the saved setting names. Load hands it to the ViewModel's LoadNewParameter; when
  * that succeeds, the loaded settings are applied the way they are at start (the main window's
- * LoadParameter through OnLoadParameter, then SetParameter to the device) and the window closes.
+ * LoadParameter through OnLoadParameter, then SetParameter to the device, and the white balance for
+ * the cameras that OpenDevice hands it to) and the window closes.
  * Delete removes the chosen name through DeleteNewParameter.
  */
 using System.Collections.Generic;
@@ -38,6 +39,8 @@ namespace DaltaTix
                 if (Model.OnLoadParameter != null)
                     Model.OnLoadParameter();
                 Model.SetParameter();
+                if (Model.videoInput.DeviceType.Equals("1a3c1007") || Model.videoInput.DeviceType.Equals("1a3c1025"))
+                    Model.Balance = Model.balanceTemp;
                 Close();
             }
         }
