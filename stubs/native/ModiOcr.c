@@ -97,24 +97,35 @@ static void *engine(Modi *m, const char *lang)
     return m->api;
 }
 
-/* The image's bytes are read here and decoded by leptonica, so that a path may hold any character. */
+typedef struct { char *data; size_t length; } Buffer;
+
+static void append(Buffer *b, const char *data, size_t length)
+{
+    b->data = realloc(b->data, b->length + length);
+    memcpy(b->data + b->length, data, length);
+    b->length += length;
+}
+
+/* The whole file, read with _wfopen so that a path may hold any character. */
+static BOOL readFile(const wchar_t *file, Buffer *b)
+{
+    char chunk[4096];
+    size_t n;
+    FILE *f = _wfopen(file, L"rb");
+    if (!f)
+        return FALSE;
+    while ((n = fread(chunk, 1, sizeof chunk, f)) > 0)
+        append(b, chunk, n);
+    fclose(f);
+    return TRUE;
+}
+
+/* The image's bytes are decoded by leptonica; NULL where they can't be read or decoded. */
 static void *readImage(const wchar_t *file)
 {
-    FILE *f = _wfopen(file, L"rb");
-    unsigned char *data;
-    long size;
-    void *pix = NULL;
-    if (!f)
-        return NULL;
-    fseek(f, 0, SEEK_END);
-    size = ftell(f);
-    fseek(f, 0, SEEK_SET);
-    if (size > 0 && (data = malloc(size)) != NULL) {
-        if (fread(data, 1, size, f) == (size_t)size)
-            pix = pixReadMem(data, size);
-        free(data);
-    }
-    fclose(f);
+    Buffer b = { 0 };
+    void *pix = readFile(file, &b) && b.length > 0 ? pixReadMem((unsigned char *)b.data, b.length) : NULL;
+    free(b.data);
     return pix;
 }
 
@@ -226,15 +237,6 @@ __declspec(dllexport) BOOL modiLocateXml(const wchar_t *xmlIn, const wchar_t *xm
     return CopyFileW(xmlIn, xmlOut, FALSE);
 }
 
-typedef struct { char *data; size_t length; } Buffer;
-
-static void append(Buffer *b, const char *data, size_t length)
-{
-    b->data = realloc(b->data, b->length + length);
-    memcpy(b->data + b->length, data, length);
-    b->length += length;
-}
-
 /* Where the tag [from, to) has the attribute name="...", its value; NULL otherwise. */
 static const char *attribute(const char *from, const char *to, const char *name)
 {
@@ -255,14 +257,11 @@ __declspec(dllexport) BOOL modiOcrXml(const wchar_t *xmlIn, const wchar_t *xmlOu
     const char *p, *end, *rect, *copied;
     double left, top, right, bottom;
     int depth = 0, width = 0, height = 0;
-    char chunk[4096], *text, *c;
+    char *text, *c;
     size_t n;
-    FILE *f = _wfopen(xmlIn, L"rb");
-    if (!f)
+    FILE *f;
+    if (!readFile(xmlIn, &in))
         return FALSE;
-    while ((n = fread(chunk, 1, sizeof chunk, f)) > 0)
-        append(&in, chunk, n);
-    fclose(f);
     append(&in, "", 1);
     if ((api = engine(&m, "chi_sim+eng")) != NULL && (pix = readImage(formImage)) != NULL) {
         width = pixGetWidth(pix);
