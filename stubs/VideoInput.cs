@@ -9,7 +9,8 @@
  * resize, colour dialog) is done for real; what only the SDK's own models do (OCR, text-direction
  * rotation, Hough deskew) is left out: DoOCR returns "", the RotateGrabbedFileBy* copy the file,
  * HoughDeskew keeps the single page. The image processing settings are taken and not applied; codes
- * are read in the QR code page it was handed.
+ * are read in the QR code page it was handed. Where a picture camera.jpg lies beside the exe, it is
+ * read afresh for each frame and stretched over it in place of the paper colour and the mark.
  */
 using System;
 using System.Collections.Generic;
@@ -327,9 +328,28 @@ namespace DaltaTix.VideoControl
 			Bitmap frame = new Bitmap(width, height, PixelFormat.Format24bppRgb);
 			frame.SetResolution(grabbedDpi.Width > 0 ? (float)grabbedDpi.Width : 96f, grabbedDpi.Height > 0 ? (float)grabbedDpi.Height : 96f);
 			using (Graphics g = Graphics.FromImage(frame))
+			using (Bitmap picture = ReadCameraPicture())
 			{
-				g.Clear(ColorMode == 0 ? Color.FromArgb(240, 236, 225) : Color.FromArgb(235, 235, 235));
-				g.FillRectangle(ColorMode == 0 ? Brushes.SteelBlue : Brushes.DimGray, 0, 0, width / 4, height / 4);
+				if (picture == null)
+				{
+					g.Clear(ColorMode == 0 ? Color.FromArgb(240, 236, 225) : Color.FromArgb(235, 235, 235));
+					g.FillRectangle(ColorMode == 0 ? Brushes.SteelBlue : Brushes.DimGray, 0, 0, width / 4, height / 4);
+				}
+				else
+					using (ImageAttributes attributes = new ImageAttributes())
+					{
+						attributes.SetWrapMode(WrapMode.TileFlipXY);
+						if (ColorMode != 0)
+							attributes.SetColorMatrix(new ColorMatrix(new[]
+							{
+								new[] { 0.299f, 0.299f, 0.299f, 0, 0 }, new[] { 0.587f, 0.587f, 0.587f, 0, 0 },
+								new[] { 0.114f, 0.114f, 0.114f, 0, 0 }, new[] { 0f, 0, 0, 1, 0 }, new[] { 0f, 0, 0, 0, 1 }
+							}));
+						g.DrawImage(picture, new Rectangle(0, 0, width, height),
+							(float)(srcRect.X * picture.Width), (float)(srcRect.Y * picture.Height),
+							(float)(srcRect.Width * picture.Width), (float)(srcRect.Height * picture.Height),
+							GraphicsUnit.Pixel, attributes);
+					}
 			}
 			if (flipX)
 				frame.RotateFlip(RotateFlipType.RotateNoneFlipX);
@@ -337,6 +357,25 @@ namespace DaltaTix.VideoControl
 				frame.RotateFlip(RotateFlipType.RotateNoneFlipY);
 			frame.RotateFlip(ToRotateFlip(Rotate));
 			return frame;
+		}
+
+		/// <summary>
+		/// The picture camera.jpg beside the exe, read afresh so that the file is not held; null
+		/// without one, or where it is no picture.
+		/// </summary>
+		private static Bitmap ReadCameraPicture()
+		{
+			string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "camera.jpg");
+			try
+			{
+				using (MemoryStream stream = new MemoryStream(File.ReadAllBytes(file)))
+				using (Image image = Image.FromStream(stream))
+					return new Bitmap(image);
+			}
+			catch (Exception)
+			{
+				return null;
+			}
 		}
 
 		#endregion
