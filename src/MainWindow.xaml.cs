@@ -123,7 +123,7 @@ namespace DaltaTix
 				if (Model.IsFunDateDirectory)
 				{
 					string tempPath = Path.GetDirectoryName(saveFolder);
-					saveFolder = Path.Combine(string.IsNullOrEmpty(tempPath) ? saveFolder : tempPath, String.Format("{0:yyyyMMddhhmmss}", DateTime.Now));
+					saveFolder = Path.Combine(string.IsNullOrEmpty(tempPath) ? saveFolder : tempPath, String.Format("{0:yyyyMMddHHmmss}", DateTime.Now));
 				}
 
 				Model.SaveFolder = saveFolder;
@@ -671,9 +671,9 @@ namespace DaltaTix
 
 		void OnOpacityKeyDown(object sender, KeyEventArgs e)
 		{
-			if (e.Key == Key.Return)
+			if (e.Key == Key.Return && Int16.TryParse((sender as TextBox).Text, out short opacity))
 			{
-				Model.WRGBFilterOpacity = Convert.ToInt16((sender as TextBox).Text);
+				Model.WRGBFilterOpacity = opacity;
 			}
 		}
 

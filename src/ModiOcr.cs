@@ -242,7 +242,7 @@ namespace DaltaTix
 			if (Regex.IsMatch(value, "^[\uAC00-\uD7FF]+$") ||
 				Regex.IsMatch(value, "^[\u0800-\u4E00]+$") ||
 				Regex.IsMatch(value, "^[\u4E00-\u9FA5]+$") ||
-				Regex.IsMatch(value, "^[\uFB00～\uFFFDh]+$") ||
+				Regex.IsMatch(value, "^[\uFB00-\uFFFD]+$") ||
 			Regex.IsMatch(value, "[‧，。；？~！：‘“”’【】（）`]"))
 			{
 				return true;

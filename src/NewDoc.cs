@@ -43,6 +43,12 @@ namespace DaltaTix
                 dest.AddPage((float)pSizecm.Width, (float)pSizecm.Height);
                 foreach (string data in strArray)
                 {
+                    // A line below the 1 cm bottom margin goes to the top of a new page.
+                    if (topY < 1)
+                    {
+                        dest.AddPage((float)pSizecm.Width, (float)pSizecm.Height);
+                        topY = (float)pSizecm.Height - 1 - lineHeight;
+                    }
                     dest.AddText(data, fontName, fontSize, left, topY, fontColor);
                     topY-= lineHeight;
                 }

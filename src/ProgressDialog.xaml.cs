@@ -114,9 +114,9 @@ namespace DaltaTix
             }
             worker.RunWorkerCompleted += ((object sender, RunWorkerCompletedEventArgs arg) =>
             {
-                // A result that is not a string, or is an empty string, leaves the original
-                // message shown.
-                var result = arg.Result as string;
+                // An error shows its message; a cancelled run, or a result that is not a string or
+                // is an empty string, leaves the original message shown.
+                var result = arg.Error != null ? arg.Error.Message : arg.Cancelled ? null : arg.Result as string;
                 if (!string.IsNullOrEmpty(result))
                 {
                     DisplayMessage = result;

@@ -29,10 +29,10 @@ namespace DaltaTix.VideoControl
 					int height = value[0].ToInt();
 
 					value = image.GetFieldDefaulted(TiffTag.XRESOLUTION);
-					float dpiX = value[0].ToFloat();
+					float dpiX = value != null ? value[0].ToFloat() : 96; // no resolution tag: 96 dpi
 
 					value = image.GetFieldDefaulted(TiffTag.YRESOLUTION);
-					float dpiY = value[0].ToFloat();
+					float dpiY = value != null ? value[0].ToFloat() : 96;
 
 					// Read the image into the memory buffer
 					int[] raster = new int[height * width];
@@ -87,10 +87,10 @@ namespace DaltaTix.VideoControl
 					int height = value[0].ToInt();
 
 					value = image.GetField(TiffTag.XRESOLUTION);
-					float dpiX = value[0].ToFloat();
+					float dpiX = value != null ? value[0].ToFloat() : 96; // no resolution tag: 96 dpi
 
 					value = image.GetField(TiffTag.YRESOLUTION);
-					float dpiY = value[0].ToFloat();
+					float dpiY = value != null ? value[0].ToFloat() : 96;
 
 					// Read the image into the memory buffer
 					int[] raster = new int[height * width];
