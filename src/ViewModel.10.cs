@@ -756,8 +756,9 @@ namespace DaltaTix
             Record = 256,
             WS = 512,
             FormSp = 1024,
-            All = Rotate | Color | Enhance | AutoGrab | Merge | ID | ImgProcess | Mask | Record | WS | FormSp,
-            Default = Rotate | Color | ID | Mask | WS | FormSp,
+            Flip = 2048,
+            All = Rotate | Color | Enhance | AutoGrab | Merge | ID | ImgProcess | Mask | Record | WS | FormSp | Flip,
+            Default = Rotate | Color | ID | Mask | WS | FormSp | Flip,
         }
         #endregion
 

@@ -261,8 +261,9 @@ namespace DaltaTix
                         SelectedTab = 1;
 
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        CustomDialog.ShowMessage(ex.Message);
                     }
                 }));
             }
@@ -297,7 +298,7 @@ namespace DaltaTix
                     {
                         if (!hasMODI & !IsFunOcrUseVideo)
                         {
-                            var idx = Lang == 2 ? Lang : SelectedLangIndex;
+                            var idx = Lang == 2 ? ocrLang : SelectedLangIndex;
                             var orcResult = ModiOcr.DoModiOcr(ocrSampleName, idx, 0);
                             hasMODI = orcResult.strValue.Equals("123456789");
                             if (!hasMODI)
@@ -509,14 +510,15 @@ namespace DaltaTix
                                 Thread.Sleep(100);
                             }
 
-                            var result = e.Result as string;
+                            var result = e.Error != null ? e.Error.Message : e.Result as string;
 
                             idDialog.SetUploadResult((result == "1" ? 1 : 0), result);
                             idDialog.StopLoading();
                             idDialog.SetData(data.name, data.id, data.birth, data.nation, data.sex, data.address,
                                              data.bitmap);
                         });
-                        worker.RunWorkerAsync();
+                        // Started once the dialog shows, so that it is visible when the worker completes.
+                        idDialog.ContentRendered += ((sender, e) => worker.RunWorkerAsync());
                         idDialog.StartLoading();
                         idDialog.ShowDialog();
                     }

@@ -80,10 +80,11 @@ namespace DaltaTix {
 		public int int32 { get { return _int32; } set { _int32 = value; OnPropertyChanged("int32"); } }
 
 		public void RunProcess(string filename, string arg) {
-			Process newProcess = new Process();
-			newProcess.StartInfo.FileName = filename;
-			newProcess.StartInfo.Arguments = arg;
-			newProcess.Start();
+			using (Process newProcess = new Process()) {
+				newProcess.StartInfo.FileName = filename;
+				newProcess.StartInfo.Arguments = arg;
+				newProcess.Start();
+			}
 		}
 		/// <summary>
 		/// 根據系統語系，設定 Lang 數值
@@ -257,7 +258,8 @@ namespace DaltaTix {
 					break;
 			}
 			#region 清理暫存影像記錄
-			RemovePhotoDatas();
+			if (result)
+				RemovePhotoDatas();
 			#endregion 清理暫存影像記錄
 			#region 提示檔名
 			if (result)
@@ -272,7 +274,7 @@ namespace DaltaTix {
 		public string GetNextFilename(string ext) {
 			dirFolder.Create();
 			dirFolder.Refresh();
-			string dateText = string.Format("{0:yyyyMMddhhmmss}", DateTime.Now);
+			string dateText = string.Format("{0:yyyyMMddHHmmss}", DateTime.Now);
 			string rootname = FileHeader.Replace("{Date}", dateText);
             string rootname2;
             if (IsSaveFileRule == 0)
@@ -458,8 +460,8 @@ namespace DaltaTix {
 		}
 		// 水平翻轉
 		public bool IsFlipExpanded {
-			get { return GetExpandEnabled(uiExpandedFlag, UiExpand.WS); }
-			set { uiExpandedFlag = GetExpandEnabled(uiExpandedFlag, UiExpand.WS, value); OnPropertyChanged("IsFlipExpanded"); }
+			get { return GetExpandEnabled(uiExpandedFlag, UiExpand.Flip); }
+			set { uiExpandedFlag = GetExpandEnabled(uiExpandedFlag, UiExpand.Flip, value); OnPropertyChanged("IsFlipExpanded"); }
 		}
 
 
@@ -470,7 +472,7 @@ namespace DaltaTix {
 		public void ExpandUi(bool expand) {
 
 			UiExpandedFlag = expand ? (int)(UiExpand.Rotate | UiExpand.AutoGrab | UiExpand.Color | UiExpand.Enhance | UiExpand.ID | UiExpand.ImgProcess |
-				UiExpand.Mask | UiExpand.Merge | UiExpand.Record | UiExpand.WS | UiExpand.FormSp ) : 0;
+				UiExpand.Mask | UiExpand.Merge | UiExpand.Record | UiExpand.WS | UiExpand.FormSp | UiExpand.Flip ) : 0;
 		}
 		/// <summary>
 		/// 判斷功能旗標是否要開啟
@@ -487,7 +489,7 @@ namespace DaltaTix {
 		/// <param name="isEnabled"></param>
 		/// <returns></returns>
 		private UiExpand GetExpandEnabled(UiExpand x, UiExpand y, bool isEnabled) {
-			return isEnabled ? (x | y) : ((x & UiExpand.All) ^ y);
+			return isEnabled ? (x | y) : ((x & UiExpand.All) & ~y);
 		}
 		#endregion UI 相關
 		#region 看圖畫面 ModelViewer

@@ -167,7 +167,7 @@ namespace DaltaTix
                         BarcodeList = barcodeModels.Reverse().ToList();
 
                         // automatic selection
-                        var result = BarcodeSelector(barcodeModels.ToArray(), selectedFormSpIndex);
+                        var result = barcodeModels.Any() ? BarcodeSelector(barcodeModels.ToArray(), selectedFormSpIndex) : null;
                         var selected = BarcodeList.FirstOrDefault(b => b.BarcodeInfo.Barcode == result);
                         if (selected != null)
                         {
@@ -673,6 +673,7 @@ namespace DaltaTix
             }
             catch
             {
+                canSnapshot = true;
                 return false;
             }
 
@@ -695,6 +696,9 @@ namespace DaltaTix
             IsExpAutoChecked = grabsInfo.expState;
 
             try {
+                videoInput.StopAutoGrab(); 
+            } 
+            finally { 
                 try
                 {
                     Directory.Delete(grabsInfo.folder, true);
@@ -702,9 +706,6 @@ namespace DaltaTix
                 catch
                 {
                 }
-            } 
-            finally { 
-                videoInput.StopAutoGrab(); 
             }
         }
 

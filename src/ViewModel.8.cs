@@ -376,6 +376,15 @@ namespace DaltaTix
                 }
                 string filename2nd = GetTempFilename(ext);
                 ticket.result = GrabImage2nd(filename2nd);
+                if (!ticket.result)
+                {
+                    canSnapshot = true;
+                    if (IsFovMea)
+                    {
+                        videoInput.SetDeviceRuler(true);
+                    }
+                    return;
+                }
                 string[] files = new string[] { filename, filename2nd };
                 if (ticket.ext.Equals(".pdf"))
                 {
@@ -779,9 +788,9 @@ namespace DaltaTix
                 TakeNextPicture();
                 var path = Path.Combine(grabsInfo.folder, grabsInfo.fileHeader);
                 path = string.Format("{0}{1:0000}{2}", path, index.ToInt32(), grabsInfo.ext);
-                if (Directory.Exists(path))
+                if (File.Exists(path))
                 {
-                    Directory.Delete(grabsInfo.folder, true);
+                    File.Delete(path);
                 }
                 return;
             }

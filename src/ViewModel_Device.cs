@@ -830,6 +830,10 @@ namespace DaltaTix
 				videoInput.SetDeviceMaskRect(new Rect(0, 0, 0, 0));
                 videoInput.SetGrabChessOnly(false);
             }
+			else
+			{
+				videoInput.SetDeviceMaskRect(new Rect(0, 0, 0, 0));
+			}
 		}
 
 		public bool IsFovMea
@@ -864,7 +868,8 @@ namespace DaltaTix
 						string path = System.Environment.CurrentDirectory;
 						string tofile = System.IO.Path.Combine(path, dsImage);
 						System.IO.Directory.CreateDirectory(pathMain);
-						System.IO.File.Copy(tofile, filename, true);
+						if (System.IO.File.Exists(tofile))
+							System.IO.File.Copy(tofile, filename, true);
 
 						if (System.IO.File.Exists(filename))
 						{
@@ -1031,7 +1036,8 @@ namespace DaltaTix
 						string path = System.Environment.CurrentDirectory;
 						string tofile = System.IO.Path.Combine(path, lineImage);
 						System.IO.Directory.CreateDirectory(pathMain);
-						System.IO.File.Copy(tofile, filename, true);
+						if (System.IO.File.Exists(tofile))
+							System.IO.File.Copy(tofile, filename, true);
 
 						if (System.IO.File.Exists(filename))
 						{
@@ -1508,7 +1514,10 @@ namespace DaltaTix
 					}
 				}
 			}
-			catch { }
+			catch (Exception ex)
+			{
+				MessageBox.Show(ex.Message);
+			}
 		}
 		#endregion
 
