@@ -66,7 +66,7 @@ namespace DaltaTix
 			VideoInputHost playerHost = new VideoInputHost();
 			winFormHost.Child = playerHost;
 
-			Model.InitializedVideoInput(playerHost.Handle);
+			Model.InitializeVideoInput(playerHost.Handle);
 		}
 
 		public void FirstStart()
@@ -157,8 +157,8 @@ namespace DaltaTix
 
 				Model.IsDeskewChecked = (Model.ConfigParameter["DeskewEnable"] != "0");
 				Model.DeskewMethod = Convert.ToInt16(Model.ConfigParameter["DeskewMethod"]);
-				Model.DeskewPReserveX = Convert.ToInt16(Model.ConfigParameter["DeskewPReservX"]);
-				Model.DeskewPReserveY = Convert.ToInt16(Model.ConfigParameter["DeskewPReservY"]);
+				Model.DeskewPreserveX = Convert.ToInt16(Model.ConfigParameter["DeskewPReservX"]);
+				Model.DeskewPreserveY = Convert.ToInt16(Model.ConfigParameter["DeskewPReservY"]);
 
 				Model.IsMicrChecked = (Model.ConfigParameter["MicrEnable"] != "0");
 				Model.BarcodeEncoding = Convert.ToInt32(Model.ConfigParameter["BarcodeEncoding"]);
@@ -353,7 +353,7 @@ namespace DaltaTix
 
 			if (Model.IsFunWebService)
 			{
-				Model.InitializeWebServcie();
+				Model.InitializeWebService();
 			}
 			
 		}

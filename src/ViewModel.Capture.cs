@@ -298,13 +298,13 @@ namespace DaltaTix
             if (IsHoughDeskewChecked)
             {
                 int houghMethod = HoughDeskewMethod;
-                string tempFloder = Path.GetTempPath();
-                tempFloder = Path.Combine(tempFloder, @"DeskewTempFolder");
-                if (!Directory.Exists(tempFloder))
+                string tempFolder = Path.GetTempPath();
+                tempFolder = Path.Combine(tempFolder, @"DeskewTempFolder");
+                if (!Directory.Exists(tempFolder))
                 {
-                    Directory.CreateDirectory(tempFloder);
+                    Directory.CreateDirectory(tempFolder);
                 }
-                string tempFile = Path.Combine(tempFloder, "source.jpg");
+                string tempFile = Path.Combine(tempFolder, "source.jpg");
                 ticket.result = GrabImage(tempFile, SelectedFormatExt, CurrentDpi);
 
                 if (ticket.result)
@@ -315,13 +315,13 @@ namespace DaltaTix
                         return;
                     }
                     int res = 0;
-                    res = videoInput.HoughDeskew(tempFile, tempFloder, houghMethod);
-                    DirectoryInfo curFloder = new DirectoryInfo(tempFloder);
+                    res = videoInput.HoughDeskew(tempFile, tempFolder, houghMethod);
+                    DirectoryInfo curFolder = new DirectoryInfo(tempFolder);
                     File.Delete(tempFile);
                     if (res >= 1)
                     {
                         int index = 0;
-                        foreach (FileInfo fNext in curFloder.GetFiles())
+                        foreach (FileInfo fNext in curFolder.GetFiles())
                         {
                             if (index == 0)
                             {

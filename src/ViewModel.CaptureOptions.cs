@@ -14,8 +14,6 @@ using System.Xml.Linq;
 using System.Drawing.Imaging;
 
 
-using g = System.Drawing;
-using e = DaltaTix.VideoControl.VideoInput;
 
 namespace DaltaTix
 {
@@ -461,7 +459,7 @@ namespace DaltaTix
             set 
             { 
                 deskewMethod = value;
-                videoInput.SetDeviceDeskewSetting(deskewMethod, deskewPReserveX, deskewPReserveY);
+                videoInput.SetDeviceDeskewSetting(deskewMethod, deskewPreserveX, deskewPreserveY);
                 OnPropertyChanged("DeskewMethod");
                 OnPropertyChanged("IsDeskewBlack");
                 OnPropertyChanged("IsDeskewWhite");
@@ -488,25 +486,25 @@ namespace DaltaTix
             }
         }
 
-        public int DeskewPReserveX
+        public int DeskewPreserveX
         {
-            get { return deskewPReserveX; }
+            get { return deskewPreserveX; }
             set 
             { 
-                deskewPReserveX = value;
-                videoInput.SetDeviceDeskewSetting(deskewMethod, deskewPReserveX, deskewPReserveY);
-                OnPropertyChanged("DeskewPReserveX"); 
+                deskewPreserveX = value;
+                videoInput.SetDeviceDeskewSetting(deskewMethod, deskewPreserveX, deskewPreserveY);
+                OnPropertyChanged("DeskewPreserveX"); 
             }
         }
 
-        public int DeskewPReserveY
+        public int DeskewPreserveY
         {
-            get { return deskewPReserveY; }
+            get { return deskewPreserveY; }
             set 
             { 
-                deskewPReserveY = value;
-                videoInput.SetDeviceDeskewSetting(deskewMethod, deskewPReserveX, deskewPReserveY);
-                OnPropertyChanged("DeskewPReserveY"); 
+                deskewPreserveY = value;
+                videoInput.SetDeviceDeskewSetting(deskewMethod, deskewPreserveX, deskewPreserveY);
+                OnPropertyChanged("DeskewPreserveY"); 
             }
         }
         #endregion

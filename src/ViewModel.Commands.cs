@@ -48,7 +48,7 @@ namespace DaltaTix
                             SavePhotoDataWithBarcode(".tif");
                             break;
                         case 3:
-                            SaveALLPhotoDataAsTiff();
+                            SaveAllPhotoDataAsTiff();
                             break;
                         default:
                             SavePhotoDataAsTiff();
@@ -171,7 +171,7 @@ namespace DaltaTix
             {
                 return _HistroyDelete ?? (_HistroyDelete = new RelayCommand(arg =>
                     {
-                        deleteDialog = new DeleteAllFileDialog(Lang == 1 ? msgDeleteFile1 : Lang == 2 ? msgDeleteFile2 : msgDeleteFile0, true, HistroyDelete) { Owner = ParentWin };
+                        deleteDialog = new DeleteAllFileDialog(Lang == 1 ? msgDeleteFile1 : Lang == 2 ? msgDeleteFile2 : msgDeleteFile0, true, HistoryDelete) { Owner = ParentWin };
                         deleteDialog.ShowDialog();
                     }));
             }
@@ -299,8 +299,8 @@ namespace DaltaTix
                         if (!hasMODI & !IsFunOcrUseVideo)
                         {
                             var idx = Lang == 2 ? ocrLang : SelectedLangIndex;
-                            var orcResult = ModiOcr.DoModiOcr(ocrSampleName, idx, 0);
-                            hasMODI = orcResult.strValue.Equals("123456789");
+                            var ocrResult = ModiOcr.DoModiOcr(ocrSampleName, idx, 0);
+                            hasMODI = ocrResult.strValue.Equals("123456789");
                             if (!hasMODI)
                             {
                                 CustomDialog cd = new CustomDialog(STRING_NoMODI);
@@ -576,13 +576,13 @@ namespace DaltaTix
 
                     string title = arg as string;
                     var text = Path.GetFileNameWithoutExtension(photo.Filename);
-                    bool optTextIsFilename = true;
+                    bool canCancel = true;
                     Action<string> action = (s) =>
                     {
-                        string oldFilaname = photo.Filename;
-                        if (s == Path.GetFileNameWithoutExtension(oldFilaname)) return;
+                        string oldFilename = photo.Filename;
+                        if (s == Path.GetFileNameWithoutExtension(oldFilename)) return;
                         photo.Rename(s);
-                        if (MViewer.Fullname == oldFilaname)
+                        if (MViewer.Fullname == oldFilename)
                         {
                             ViewPhotoData(photo);
                         }
@@ -594,7 +594,7 @@ namespace DaltaTix
                          : VerifyFilename(t) ? (photo.VerifyRename(t) ? string.Empty : STRING_FileExist)
                          : STRING_InvalidName;
                     };
-                    TextInputDialog.ShowDialog(title, action, validation, text, optTextIsFilename);
+                    TextInputDialog.ShowDialog(title, action, validation, text, canCancel);
                 }));
             }
         }
@@ -682,12 +682,12 @@ namespace DaltaTix
             {
                 return _SetImageMerge ?? (_SetImageMerge = new RelayCommand(arg =>
                 {
-                    int deg = 0;
+                    int method = 0;
                     if (arg != null)
                     {
-                        deg = System.Convert.ToInt16(arg);
+                        method = System.Convert.ToInt16(arg);
                     }
-                    ImageMerge(deg);
+                    ImageMerge(method);
                 }));
             }
         }
@@ -709,7 +709,7 @@ namespace DaltaTix
             {
                 return _SetMergerImage ?? (_SetMergerImage = new RelayCommand(arg =>
                 {
-                    MergerImage();
+                    MergeImage();
                 }));
             }
         }

@@ -451,7 +451,7 @@ namespace DaltaTix {
             }
         }
 
-        public void SaveALLPhotoDataAsPDF() {
+        public void SaveAllPhotoDataAsPDF() {
             SelectedPhoto = -1;
             if (!IsPhotoMultiSelection) {
                 IsPhotoMultiSelection = true;
@@ -488,7 +488,7 @@ namespace DaltaTix {
             }
         }
 
-        public void SaveALLPhotoDataAsTiff() {
+        public void SaveAllPhotoDataAsTiff() {
             SelectedPhoto = -1;
             if (!IsPhotoMultiSelection) {
                 IsPhotoMultiSelection = true;

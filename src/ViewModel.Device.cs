@@ -483,7 +483,7 @@ namespace DaltaTix
 		{
 			get
 			{
-				return cudtomDpi;
+				return customDpi;
 			}
 		}
 

@@ -13,7 +13,7 @@ namespace DaltaTix
 {
     public partial class ViewModel : ViewModelBase
     {
-        public void MergerImage()
+        public void MergeImage()
         {
             try
             {
@@ -431,7 +431,7 @@ namespace DaltaTix
             get { return autoWhiteBalance; }
             set
             {
-                autoWhiteBalance = (balance.autoWhiteBalance == true) ? false : true;
+                autoWhiteBalance = !balance.autoWhiteBalance;
                 OnPropertyChanged("AutoWhiteBalance");
             }
         }
@@ -883,7 +883,7 @@ namespace DaltaTix
         {
             get { return (WsOptions == null || wsSelectedIndex < 0) ? null : WsOptions[wsSelectedIndex]; }
         }
-        public void InitializeWebServcie()
+        public void InitializeWebService()
         {
             string path = Path.Combine(pathMain, webApiPath);
             if (!File.Exists(path))
@@ -982,7 +982,7 @@ namespace DaltaTix
                 OnPropertyChanged("IsCamOpened");
             }
         }
-        public void InitializedVideoInput(IntPtr handle)
+        public void InitializeVideoInput(IntPtr handle)
         {
             videoInput = new VideoInput();
             enhance = new EnhanceParameter();
@@ -1048,7 +1048,7 @@ namespace DaltaTix
                         videoInput.DeviceType.Equals("1a3c4448") || videoInput.DeviceType.Equals("1a3c4449"))
                     {
                         IsAutoGrabVisibility = false;
-                        ExpAutoFlag = 1;
+                        ExpAutoFlag = (int)ExpFlag.IsExpChecked;
                         IsDAECEnabled = true;
                         IsDeleteAllFileCheck = false;
                         IsAECEnabled = true;

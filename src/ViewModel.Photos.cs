@@ -405,63 +405,63 @@ namespace DaltaTix {
 
 		// 影像操作 UI 的相關區域，是否為 Visibilty.Visible 模式
 		public bool IsRotateExpanded { 
-			get { return GetExpandEnabled(uiExpandedFlag, UiExpand.Rotate); } 
-			set { uiExpandedFlag = GetExpandEnabled(uiExpandedFlag, UiExpand.Rotate, value); OnPropertyChanged("IsRotateExpanded"); }
+			get { return IsExpandEnabled(uiExpandedFlag, UiExpand.Rotate); } 
+			set { uiExpandedFlag = EnableExpand(uiExpandedFlag, UiExpand.Rotate, value); OnPropertyChanged("IsRotateExpanded"); }
 		}
 		// 自動截取的功能選項
 		public bool IsAutoGrabExpanded {
-			get { return GetExpandEnabled(uiExpandedFlag, UiExpand.AutoGrab); }
-			set { uiExpandedFlag = GetExpandEnabled(uiExpandedFlag, UiExpand.AutoGrab, value); OnPropertyChanged("IsAutoGrabExpanded"); }
+			get { return IsExpandEnabled(uiExpandedFlag, UiExpand.AutoGrab); }
+			set { uiExpandedFlag = EnableExpand(uiExpandedFlag, UiExpand.AutoGrab, value); OnPropertyChanged("IsAutoGrabExpanded"); }
 		}
 		// 影音調整的功能選項
 		public bool IsColorExpanded {
-			get { return GetExpandEnabled(uiExpandedFlag, UiExpand.Color); }
-			set { uiExpandedFlag = GetExpandEnabled(uiExpandedFlag, UiExpand.Color, value); OnPropertyChanged("IsColorExpanded"); }
+			get { return IsExpandEnabled(uiExpandedFlag, UiExpand.Color); }
+			set { uiExpandedFlag = EnableExpand(uiExpandedFlag, UiExpand.Color, value); OnPropertyChanged("IsColorExpanded"); }
 		}
 		// 強化模式的功能選項
 		public bool IsEnhanceExpanded {
-			get { return GetExpandEnabled(uiExpandedFlag, UiExpand.Enhance); } 
-			set { uiExpandedFlag = GetExpandEnabled(uiExpandedFlag, UiExpand.Enhance, value); OnPropertyChanged("IsEnhanceExpanded"); }
+			get { return IsExpandEnabled(uiExpandedFlag, UiExpand.Enhance); } 
+			set { uiExpandedFlag = EnableExpand(uiExpandedFlag, UiExpand.Enhance, value); OnPropertyChanged("IsEnhanceExpanded"); }
 		}
 		// 證書模式的功能選項
 		public bool IsIDExpanded {
-			get { return GetExpandEnabled(uiExpandedFlag, UiExpand.ID); }
-			set { uiExpandedFlag = GetExpandEnabled(uiExpandedFlag, UiExpand.ID, value); OnPropertyChanged("IsIDExpanded"); }
+			get { return IsExpandEnabled(uiExpandedFlag, UiExpand.ID); }
+			set { uiExpandedFlag = EnableExpand(uiExpandedFlag, UiExpand.ID, value); OnPropertyChanged("IsIDExpanded"); }
 		}
 		// 影像處理工具的功能選項
 		public bool IsImgProcessExpanded {
-			get { return GetExpandEnabled(uiExpandedFlag, UiExpand.ImgProcess); }
-			set { uiExpandedFlag = GetExpandEnabled(uiExpandedFlag, UiExpand.ImgProcess, value); OnPropertyChanged("IsImgProcessExpanded"); }
+			get { return IsExpandEnabled(uiExpandedFlag, UiExpand.ImgProcess); }
+			set { uiExpandedFlag = EnableExpand(uiExpandedFlag, UiExpand.ImgProcess, value); OnPropertyChanged("IsImgProcessExpanded"); }
 		}
 		// 個資遮罩的監控名單
 		public bool IsMaskExpanded {
-			get { return GetExpandEnabled(uiExpandedFlag, UiExpand.Mask); }
-			set { uiExpandedFlag = GetExpandEnabled(uiExpandedFlag, UiExpand.Mask, value); OnPropertyChanged("IsMaskExpanded"); }
+			get { return IsExpandEnabled(uiExpandedFlag, UiExpand.Mask); }
+			set { uiExpandedFlag = EnableExpand(uiExpandedFlag, UiExpand.Mask, value); OnPropertyChanged("IsMaskExpanded"); }
 		}
 		// 影像黏貼工具的功能選項
 		public bool IsMergeExpanded  {
-			get { return GetExpandEnabled(uiExpandedFlag, UiExpand.Merge); }
-			set { uiExpandedFlag = GetExpandEnabled(uiExpandedFlag, UiExpand.Merge, value); OnPropertyChanged("IsMergeExpanded"); }
+			get { return IsExpandEnabled(uiExpandedFlag, UiExpand.Merge); }
+			set { uiExpandedFlag = EnableExpand(uiExpandedFlag, UiExpand.Merge, value); OnPropertyChanged("IsMergeExpanded"); }
 		}
 		// 自動錄影的功能選項
 		public bool IsRecordExpanded  {
-			get { return GetExpandEnabled(uiExpandedFlag, UiExpand.Record); }
-			set { uiExpandedFlag = GetExpandEnabled(uiExpandedFlag, UiExpand.Record, value); OnPropertyChanged("IsRecordExpanded"); }
+			get { return IsExpandEnabled(uiExpandedFlag, UiExpand.Record); }
+			set { uiExpandedFlag = EnableExpand(uiExpandedFlag, UiExpand.Record, value); OnPropertyChanged("IsRecordExpanded"); }
 		}
 		// 公私用模式的功能選項
 		public bool IsWsExpanded  {
-			get { return GetExpandEnabled(uiExpandedFlag, UiExpand.WS); }
-			set { uiExpandedFlag = GetExpandEnabled(uiExpandedFlag, UiExpand.WS, value); OnPropertyChanged("IsWsExpanded"); }
+			get { return IsExpandEnabled(uiExpandedFlag, UiExpand.WS); }
+			set { uiExpandedFlag = EnableExpand(uiExpandedFlag, UiExpand.WS, value); OnPropertyChanged("IsWsExpanded"); }
 		}
 		// 特製文件版面的功能選項
 		public bool IsFormSpExpanded {
-			get { return GetExpandEnabled(uiExpandedFlag, UiExpand.FormSp); }
-			set { uiExpandedFlag = GetExpandEnabled(uiExpandedFlag, UiExpand.FormSp, value); OnPropertyChanged("IsFormSpExpanded"); }
+			get { return IsExpandEnabled(uiExpandedFlag, UiExpand.FormSp); }
+			set { uiExpandedFlag = EnableExpand(uiExpandedFlag, UiExpand.FormSp, value); OnPropertyChanged("IsFormSpExpanded"); }
 		}
 		// 水平翻轉
 		public bool IsFlipExpanded {
-			get { return GetExpandEnabled(uiExpandedFlag, UiExpand.Flip); }
-			set { uiExpandedFlag = GetExpandEnabled(uiExpandedFlag, UiExpand.Flip, value); OnPropertyChanged("IsFlipExpanded"); }
+			get { return IsExpandEnabled(uiExpandedFlag, UiExpand.Flip); }
+			set { uiExpandedFlag = EnableExpand(uiExpandedFlag, UiExpand.Flip, value); OnPropertyChanged("IsFlipExpanded"); }
 		}
 
 
@@ -471,8 +471,7 @@ namespace DaltaTix {
 		/// <param name="expand">展開為 true; 收攏為 false</param>
 		public void ExpandUi(bool expand) {
 
-			UiExpandedFlag = expand ? (int)(UiExpand.Rotate | UiExpand.AutoGrab | UiExpand.Color | UiExpand.Enhance | UiExpand.ID | UiExpand.ImgProcess |
-				UiExpand.Mask | UiExpand.Merge | UiExpand.Record | UiExpand.WS | UiExpand.FormSp | UiExpand.Flip ) : 0;
+			UiExpandedFlag = expand ? (int)UiExpand.All : (int)UiExpand.None;
 		}
 		/// <summary>
 		/// 判斷功能旗標是否要開啟
@@ -480,7 +479,7 @@ namespace DaltaTix {
 		/// <param name="x"></param>
 		/// <param name="y"></param>
 		/// <returns></returns>
-		private bool GetExpandEnabled(UiExpand x, UiExpand y) { return ((x & y) == y); }
+		private bool IsExpandEnabled(UiExpand x, UiExpand y) { return ((x & y) == y); }
 		/// <summary>
 		/// 設定功能旗標
 		/// </summary>
@@ -488,7 +487,7 @@ namespace DaltaTix {
 		/// <param name="y"></param>
 		/// <param name="isEnabled"></param>
 		/// <returns></returns>
-		private UiExpand GetExpandEnabled(UiExpand x, UiExpand y, bool isEnabled) {
+		private UiExpand EnableExpand(UiExpand x, UiExpand y, bool isEnabled) {
 			return isEnabled ? (x | y) : ((x & UiExpand.All) & ~y);
 		}
 		#endregion UI 相關
@@ -537,7 +536,7 @@ namespace DaltaTix {
 			if (item == null) { return; }
 			//移除已刪除的歷史影像
 			if (!File.Exists(item.Filename)) {
-				HistroyDelete();
+				HistoryDelete();
 				return;
 			}
 			//載入影像並清除擴充圖層
@@ -600,7 +599,7 @@ namespace DaltaTix {
 		/// <summary>
 		/// 移除暫存記錄
 		/// </summary>
-		private void HistroyDelete() {
+		private void HistoryDelete() {
 			RemovePhotoDatas();
 			SelectedTab = 0;
 			IsPhotoMultiSelection = false;

@@ -191,7 +191,7 @@ namespace DaltaTix
 
             // The value is 3 with DAEC support and 1 otherwise. It stays the fallback if
             // NI_CustomExposure later fails to parse.
-            expAutoFlagDefault = videoInput.IsDAECSupport ? 3 : 1;
+            expAutoFlagDefault = videoInput.IsDAECSupport ? (int)ExpFlag.All : (int)ExpFlag.IsExpChecked;
             DicPropertices["NI_CustomExposure"] = expAutoFlagDefault.ToString();
             DicPropertices["HDR_Enabled"] = "0";
             DicPropertices["NI_ExpLow"] = "200";
@@ -558,7 +558,6 @@ namespace DaltaTix
         public void OpenPhotoFile()
         {
             var dlg = new Form.OpenFileDialog();
-            dlg = new Form.OpenFileDialog();
             dlg.Filter = "Image file|*.jpg;*.jpeg;*.bmp;*.png;*.tif;*.tiff";
             dlg.Multiselect = true;
             dlg.InitialDirectory = SaveFolder;
@@ -566,7 +565,6 @@ namespace DaltaTix
             {
                 foreach (var name in dlg.FileNames)
                 {
-                    var ext = Path.GetExtension(name);
                     var data = new PhotoData(name, string.Empty, SelectPhotoData);
                     AddPhotoData(data);
                     if (SelectedTab == 1)
@@ -738,8 +736,8 @@ namespace DaltaTix
         }
 
         /// <summary>
-        /// Combinable bits. All is 2047, and Default is 1699 (Rotate, Color, ID, Mask, WS and
-        /// FormSp), which leaves out Enhance, AutoGrab, Merge, ImgProcess and Record.
+        /// Combinable bits. All is 4095, and Default is 3747 (Rotate, Color, ID, Mask, WS, FormSp
+        /// and Flip), which leaves out Enhance, AutoGrab, Merge, ImgProcess and Record.
         /// </summary>
         [Flags]
         private enum UiExpand

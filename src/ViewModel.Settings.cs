@@ -313,7 +313,7 @@ namespace DaltaTix
             }
         }
 
-        public void RetrunWhiteImageSet()
+        public void ReturnWhiteImageSet()
         {
             String appPath = Environment.CurrentDirectory;
             String path1 = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
@@ -378,8 +378,8 @@ namespace DaltaTix
                 ConfigParameter["JpgLevel"] = JpgLevel.ToString();                  //Jpeg压缩等级
                 ConfigParameter["OcrLanguage"] = ocrLang.ToString();                    // 辨识语言
                 ConfigParameter["DeskewMethod"] = DeskewMethod.ToString();              // Deskew方式
-                ConfigParameter["DeskewPReservX"] = DeskewPReserveX.ToString();         // X保留值
-                ConfigParameter["DeskewPReservY"] = DeskewPReserveY.ToString();         // Y保留值
+                ConfigParameter["DeskewPReservX"] = DeskewPreserveX.ToString();         // X保留值
+                ConfigParameter["DeskewPReservY"] = DeskewPreserveY.ToString();         // Y保留值
                 ConfigParameter["UiExpandFlag"] = UiExpandedFlag.ToString();            // Ui Expand状态
 
                 ConfigParameter["IDFormIndex"] = SelectedIdType.ToString();             //名片辨识类型
@@ -771,7 +771,7 @@ namespace DaltaTix
             }
 
             //动态曝光=3/静态曝光=1
-            expAutoFlagDefault = (videoInput.IsDAECSupport == true) ? 3 : 1;
+            expAutoFlagDefault = videoInput.IsDAECSupport ? (int)ExpFlag.All : (int)ExpFlag.IsExpChecked;
 
             #region DefaultIni
             DicPropertices[ "NI_CustomExposure" ] = expAutoFlagDefault.ToString();      //自定义曝光效果

@@ -451,7 +451,7 @@ namespace DaltaTix
             {
                 int compare = 0;
                 compare = zxFace.CompareFile(_selectedPhotos[0], _selectedPhotos[1], out fSimilarity);
-                if (compare != 0)
+                if (compare != ZXFace.ZX_ERR_SUCCESS)
                 {
                     if (Lang == 0)
                     {

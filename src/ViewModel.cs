@@ -126,8 +126,8 @@ namespace DaltaTix
         private bool isDeskewTwoPass;
         private bool isDeskewChecked;
         private int deskewMethod;
-        private int deskewPReserveX;
-        private int deskewPReserveY;
+        private int deskewPreserveX;
+        private int deskewPreserveY;
         private bool isAutoGrabChecked;
         public AutoGrabInfo grabsInfo;
         private string wMarkContent;
@@ -316,7 +316,7 @@ namespace DaltaTix
         private int selectedResolutionIndex = -1;
         private System.Windows.Size currentDpi = System.Windows.Size.Empty;
         private System.Windows.Size defaultDpi = new System.Windows.Size(96d, 96d);
-        private System.Windows.Size cudtomDpi = new System.Windows.Size(92d, 92d);
+        private System.Windows.Size customDpi = new System.Windows.Size(92d, 92d);
         public float DefaultFovX = 30.4f;
         public float DefaultFovY = 22.8f;
         public float Default2FovX = 30.4f;
@@ -522,13 +522,12 @@ namespace DaltaTix
 
         public void ShowPrintDialog()
         {
-            var copy = new WinPrinter() { DataContext = this.MPrint, Owner = this.ParentWin };
-            copy.ShowDialog();
+            var printerWindow = new WinPrinter() { DataContext = this.MPrint, Owner = this.ParentWin };
+            printerWindow.ShowDialog();
         }
         public string[] OpenFilesDialog()
         {
             System.Windows.Forms.OpenFileDialog dlg = new System.Windows.Forms.OpenFileDialog();
-            dlg = new System.Windows.Forms.OpenFileDialog();
             dlg.Filter = "Image file|*.jpg;*.jpeg;*.bmp;*.png;*.tif;*.tiff";
             dlg.Multiselect = true;
             dlg.InitialDirectory = this.SaveFolder;
@@ -542,7 +541,6 @@ namespace DaltaTix
         public string  OpenFileDialog()
         {
             System.Windows.Forms.OpenFileDialog dlg = new System.Windows.Forms.OpenFileDialog();
-            dlg = new System.Windows.Forms.OpenFileDialog();
             dlg.Filter = "Image file|*.jpg;*.jpeg;*.bmp;*.png;*.tif;*.tiff";
             dlg.InitialDirectory = this.SaveFolder;
             if (dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
@@ -555,7 +553,6 @@ namespace DaltaTix
         public string OpenFileDialog(string filter)
         {
             System.Windows.Forms.OpenFileDialog dlg = new System.Windows.Forms.OpenFileDialog();
-            dlg = new System.Windows.Forms.OpenFileDialog();
             dlg.Filter = filter;
             if (dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
@@ -629,7 +626,7 @@ namespace DaltaTix
                     {
                         if (!File.Exists(WhiteImagePath))
                         {
-                            RetrunWhiteImageSet();
+                            ReturnWhiteImageSet();
                             return;
                         }
                         this.videoInput.LoadDeviceBackgroundFile(WhiteImagePath);
@@ -673,11 +670,11 @@ namespace DaltaTix
                 return _ShowWatermark ?? (_ShowWatermark = new RelayCommand(
                 (arg) =>
                 {
-                    WinWatermark copy = new WinWatermark();
-                    copy.DataContext = this;
-                    copy.Owner = this.ParentWin;
-                    copy.Closed += (sender, e) => { this.isWatermarkOpened = false; };
-                    copy.Show();
+                    WinWatermark watermarkWindow = new WinWatermark();
+                    watermarkWindow.DataContext = this;
+                    watermarkWindow.Owner = this.ParentWin;
+                    watermarkWindow.Closed += (sender, e) => { this.isWatermarkOpened = false; };
+                    watermarkWindow.Show();
                     this.isWatermarkOpened = true;
                 },
                 () => this.isWatermarkOpened == false));
@@ -701,7 +698,7 @@ namespace DaltaTix
                             this.SavePhotoDataWithBarcode(".pdf");
                             break;
                         case 3:
-                            this.SaveALLPhotoDataAsPDF();
+                            this.SaveAllPhotoDataAsPDF();
                             break;
                         default:
                             this.SavePhotoDataAsPDF();
