@@ -77,8 +77,6 @@ namespace DaltaTix
 			LoadParameter();
 			sldSrcRect.ValueChanged += new RoutedPropertyChangedEventHandler<double>(sldSrcRect_ValueChanged);
 
-			FirstIN = 0;
-
 			Model.CreateDeviceList();
 
 			winAdvanced = new WinAdvanced();
@@ -307,12 +305,12 @@ namespace DaltaTix
 
 		private void FlowControl()
 		{
-			string device3rdPity;
+			string device3rd;
 
 			{
 				string device1st = Model.ConfigParameter["Device1st"];
 				string device2nd = Model.ConfigParameter["Device2nd"];
-				device3rdPity = Model.ConfigParameter["Device3rd"];
+				device3rd = Model.ConfigParameter["Device3rd"];
 
 				if (Model.IsFun2ndDevice)
 				{
@@ -337,7 +335,7 @@ namespace DaltaTix
 				}
 				else
 				{
-					string[] devicePriority = {device1st, device2nd, device3rdPity};
+					string[] devicePriority = {device1st, device2nd, device3rd};
 					DeviceInfo targetDevice = Model.DeviceList.FirstOrDefault(d => devicePriority.Contains(d.PidVid));
 
 					if (targetDevice != null)
@@ -388,7 +386,7 @@ namespace DaltaTix
 			(this.Resources["hideDpi"] as Storyboard).Begin();
 		}
 
-		void btnDpiDefalut_Click(object sender, RoutedEventArgs e)
+		void btnDpiDefault_Click(object sender, RoutedEventArgs e)
 		{
 			Model.FovX = Model.DefaultFovX;
 			Model.FovY = Model.DefaultFovY;
@@ -575,12 +573,12 @@ namespace DaltaTix
 			Model.SRThresholdB = 0.0f;
 		}
 
-		void sldExpourse_LostMouseCapture(object sender, MouseEventArgs e)
+		void sldExposure_LostMouseCapture(object sender, MouseEventArgs e)
 		{
 			Model.videoInput.SetDeviceExposureLevel(Model.ExpLevel);
 		}
 
-		void sldExpourse_KeyUp(object sender, KeyEventArgs e)
+		void sldExposure_KeyUp(object sender, KeyEventArgs e)
 		{
 			Model.videoInput.SetDeviceExposureLevel(Model.ExpLevel);
 		}
@@ -659,7 +657,7 @@ namespace DaltaTix
 		{
 			IntPtr handle = (new WindowInteropHelper(this)).Handle;
 
-			int v = (int)Model.videoInput.ShowColorDialog(handle, ((Model.WRGBFilterColor.B & 0xFF) << 16) |
+			int v = Model.videoInput.ShowColorDialog(handle, ((Model.WRGBFilterColor.B & 0xFF) << 16) |
 																  ((Model.WRGBFilterColor.G & 0xFF) << 8) |
 																  (Model.WRGBFilterColor.R & 0xFF), false);
 			int b = (v >> 16) & 0xFF;
@@ -677,9 +675,6 @@ namespace DaltaTix
 			}
 		}
 
-        private static int FirstIN = 0;
-        private static DateTime TimerStart;
-
         private IntPtr HandleMessages(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
 		{
 			switch (msg)
@@ -691,24 +686,6 @@ namespace DaltaTix
 					if (Model.videoInput.DeviceType.Equals("1a3c010d") ||
 						Model.videoInput.DeviceType.Equals("1a3c440d"))
 					{
-                        DateTime TimerEnd;
-						if (FirstIN == 0)
-						{
-							TimerStart = DateTime.Now;
-							TimerEnd = DateTime.Now;
-						}
-						else
-						{
-							TimerEnd = DateTime.Now;
-						}
-
-						TimeSpan SpanTime = TimerEnd.Subtract(TimerStart);
-						double ss = SpanTime.TotalMilliseconds;
-
-						TimerStart = TimerEnd;
-
-						FirstIN++;
-
 						if (Model.IsMergeChecked)
 						{
 							if (Model.cDialog != null)

@@ -1185,7 +1185,7 @@ namespace DaltaTix
 					IsMergeEnabled = false;
 					IsMergeChecked = false;
 					IsFovMea = false;
-					SelectedFormatIndex = 0;    // bmp
+					SelectedFormatIndex = 0;    // jpg
 				}
 				else if (!isHoughDeskewChecked && !isScanBookChecked)
 				{
