@@ -196,8 +196,7 @@ namespace DaltaTix
                 videoInput.SetDeviceRuler(false);
 
                 Thread.Sleep(500);
-                Rect rect = new Rect();
-                rect = videoInput.GetDeviceMaskRect();
+                Rect rect = videoInput.GetDeviceMaskRect();
                 if (rect.X != 0 && rect.Y != 0 && rect.Width != 0 && rect.Height != 0)
                 {
                     if (rect.X + rect.Width <= 0.5 || rect.X >= 0.5)
@@ -314,8 +313,7 @@ namespace DaltaTix
                         canSnapshot = true;
                         return;
                     }
-                    int res = 0;
-                    res = videoInput.HoughDeskew(tempFile, tempFolder, houghMethod);
+                    int res = videoInput.HoughDeskew(tempFile, tempFolder, houghMethod);
                     DirectoryInfo curFolder = new DirectoryInfo(tempFolder);
                     File.Delete(tempFile);
                     if (res >= 1)
@@ -355,7 +353,7 @@ namespace DaltaTix
 
             if (IsFun2ndDevice && Is2ndDeviceOpened && IsMergeChecked)
             {
-                int MergeValue = mergeMethod;
+                int mergeValue = mergeMethod;
                 int maskIndex = -1;
                 string ext = ticket.ext;
                 string filename = ticket.filename;
@@ -388,7 +386,7 @@ namespace DaltaTix
                 string[] files = new string[] { filename, filename2nd };
                 if (ticket.ext.Equals(".pdf"))
                 {
-                    videoInput.CombineImages(files, filename, MergeValue, maskIndex);
+                    videoInput.CombineImages(files, filename, mergeValue, maskIndex);
                     videoInput.JpegToPdf(new string[] { filename }, ticket.filename);
 
                     foreach (string file in files)
@@ -399,8 +397,8 @@ namespace DaltaTix
                 else if (ticket.ext.Equals(".tif"))
                 {
                     ticket.thumbnail = GetTempFilename(".jpg");
-                    videoInput.CombineImages(files, ticket.filename, MergeValue, maskIndex);
-                    videoInput.CombineImages(files, ticket.thumbnail, MergeValue, maskIndex);
+                    videoInput.CombineImages(files, ticket.filename, mergeValue, maskIndex);
+                    videoInput.CombineImages(files, ticket.thumbnail, mergeValue, maskIndex);
 
                     foreach (string file in files)
                     {
@@ -409,7 +407,7 @@ namespace DaltaTix
                 }
                 else
                 {
-                    videoInput.CombineImages(files, filename, MergeValue, maskIndex);
+                    videoInput.CombineImages(files, filename, mergeValue, maskIndex);
                     // 1st device's image reserved as destination file
 
                     foreach (string file in files)
@@ -489,7 +487,7 @@ namespace DaltaTix
             }
             else if (IsMergeChecked && !IsScanBookChecked && !IsHoughDeskewChecked)
             {
-                int MergeValue = MergeMethod;
+                int mergeValue = MergeMethod;
 
                 string ext = ticket.ext;
                 string filename = ticket.filename;
@@ -511,7 +509,7 @@ namespace DaltaTix
                 bool result = false;
                 while (filenames.Count < imageCount)
                 {
-                    cDialog = new CustomDialog(STRING_Smart, false, null, MergeValue == 2 ? filenames.Count : -1);
+                    cDialog = new CustomDialog(STRING_Smart, false, null, mergeValue == 2 ? filenames.Count : -1);
                     IsMerge = IsMergeFour ? 4 : 2;
                     if (cDialog.ShowDialog().Value) {
                         string filename1 = GetTempFilename(ext);
@@ -533,7 +531,7 @@ namespace DaltaTix
                 {
                     if (ticket.ext.Equals(".pdf"))
                     {
-                        videoInput.CombineImages(filenames.ToArray(), filename, MergeValue, 0);
+                        videoInput.CombineImages(filenames.ToArray(), filename, mergeValue, 0);
                         videoInput.JpegToPdf(new string[] { filename }, ticket.filename);
 
                         foreach (string file in filenames)
@@ -546,8 +544,8 @@ namespace DaltaTix
                     else if (ticket.ext.Equals(".tif"))
                     {
                         ticket.thumbnail = GetTempFilename(".jpg");
-                        videoInput.CombineImages(filenames.ToArray(), ticket.filename, MergeValue, 0);
-                        videoInput.CombineImages(filenames.ToArray(), ticket.thumbnail, MergeValue, 0);
+                        videoInput.CombineImages(filenames.ToArray(), ticket.filename, mergeValue, 0);
+                        videoInput.CombineImages(filenames.ToArray(), ticket.thumbnail, mergeValue, 0);
 
                         foreach (string file in filenames)
                         {
@@ -558,7 +556,7 @@ namespace DaltaTix
                     }
                     else
                     {
-                        videoInput.CombineImages(filenames.ToArray(), filename, MergeValue, 0);
+                        videoInput.CombineImages(filenames.ToArray(), filename, mergeValue, 0);
                         // first image reserved as destination file
 
                         foreach (string file in filenames)

@@ -647,7 +647,7 @@ namespace DaltaTix {
             string year = "1";
             string month = "1";
             string day = "1";
-            bool hashborn = false;
+            bool hasBirthDate = false;
             foreach (XmlNode node in root) {
                 var attOcr = node.Attributes["OCR"];
                 var attRule = node.Attributes["Rule"];
@@ -686,25 +686,25 @@ namespace DaltaTix {
                     case "20": {
                             text = Regex.Replace(text, "[^0-9]", "");
                             year = text;
-                            hashborn = true;
+                            hasBirthDate = true;
                             continue;
                         }
                     case "21": {
                             text = Regex.Replace(text, "[^0-9]", "");
                             month = text;
-                            hashborn = true;
+                            hasBirthDate = true;
                             continue;
                         }
                     case "22": {
                             text = Regex.Replace(text, "[^0-9]", "");
                             day = text;
-                            hashborn = true;
+                            hasBirthDate = true;
                             continue;
                         }
                 }
                 datas.Add(new ViewModel.DataID(node.Name, text));
             }
-            if (hashborn) {
+            if (hasBirthDate) {
                 datas.Add(new ViewModel.DataID("出生", String.Format("{0}年{1}月{2}日", year, month, day)));
             }
             return datas.ToArray();

@@ -18,7 +18,7 @@ namespace DaltaTix
             try
             {
                 int method = MergeMethod;
-                List<string> iF = new List<string>();
+                List<string> inputFiles = new List<string>();
                 if (method == 0 || method == 1)
                 {
                     if (PhotoList.Count < 2)
@@ -35,7 +35,7 @@ namespace DaltaTix
                     else
                     {
                         for(int i = 0 ; i< 2; i++)
-                            iF.Add(PhotoList[i].Filename);
+                            inputFiles.Add(PhotoList[i].Filename);
                     }
                 }
                 if (method == 2)
@@ -54,16 +54,16 @@ namespace DaltaTix
                     else
                     {
                         for (int i = 0; i < 4; i++)
-                            iF.Add(PhotoList[i].Filename);
+                            inputFiles.Add(PhotoList[i].Filename);
                     }
                 }
-                TakePictureTicket tk = new TakePictureTicket(GetNextFilename(SelectedFormat), SelectedFormat, "", false);
-                string output = tk.filename;
-                if (videoInput.CombineImages(iF.ToArray(), output, method, 0))
+                TakePictureTicket ticket = new TakePictureTicket(GetNextFilename(SelectedFormat), SelectedFormat, "", false);
+                string output = ticket.filename;
+                if (videoInput.CombineImages(inputFiles.ToArray(), output, method, 0))
                 {
                     if (SelectedFormatIndex < 5 || GetExtendExtSupport(SelectedFormatExt))
                     {
-                        PhotoData newData = new PhotoData(tk.filename, tk.thumbnail, new PhotoData.SELECT_PHOTO_DATA(SelectPhotoData));
+                        PhotoData newData = new PhotoData(ticket.filename, ticket.thumbnail, new PhotoData.SELECT_PHOTO_DATA(SelectPhotoData));
                         AddPhotoData(newData);
                         if (SelectedTab == 1)
                         {
@@ -93,7 +93,7 @@ namespace DaltaTix
                     }
                     else
                     {
-                        winTip.ShowMessage(string.Format("{0}\n{1}", STRING_SaveComplete, tk.filename));
+                        winTip.ShowMessage(string.Format("{0}\n{1}", STRING_SaveComplete, ticket.filename));
                     }
                 }
             }

@@ -82,7 +82,7 @@ namespace DaltaTix
                 OnPropertyChanged("IsFtpIp");
             }
         }
-        public bool MakeNewFile(string ftpHost, string account, string password)
+        public bool MakeDirectoryAndUpload(string ftpHost, string account, string password)
         {
             try
             {
@@ -128,7 +128,6 @@ namespace DaltaTix
             #endregion
             try
             {
-                int index = 0;
                 foreach (string localFullName in SelectedPhotoFiles)
                 {
                     string fileName = Path.GetFileName(localFullName);
@@ -159,13 +158,12 @@ namespace DaltaTix
                     }
                     FtpWebResponse response = (FtpWebResponse)request.GetResponse();
                     response.Close();
-                    index++;
                 }
                 return true;
             }
             catch (WebException)
             {
-                return MakeNewFile(ftpHost, ftpAccount, ftpPassword); //true or false
+                return MakeDirectoryAndUpload(ftpHost, ftpAccount, ftpPassword); //true or false
             }
             catch (UriFormatException ex)
             {
@@ -259,12 +257,11 @@ namespace DaltaTix
 
                 if (Environment.Is64BitOperatingSystem)
                 {
-                    RegistryKey _RK = Registry.LocalMachine;
-                    RegistryKey _RKCheckSoftwareData = _RK.OpenSubKey("SOFTWARE\\\\Wow6432Node\\\\Skype");
-                    if (_RKCheckSoftwareData != null)
+                    RegistryKey skypeKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\\\Wow6432Node\\\\Skype");
+                    if (skypeKey != null)
                     {
-                        _RKCheckSoftwareData = _RKCheckSoftwareData.OpenSubKey("Phone");
-                        skypeFilePath = (string)_RKCheckSoftwareData.GetValue("SkypePath");
+                        skypeKey = skypeKey.OpenSubKey("Phone");
+                        skypeFilePath = (string)skypeKey.GetValue("SkypePath");
                         System.Diagnostics.Process.Start(skypeFilePath, string.Format("/sendto:{0}{1}", " ", strSkypeAttachments));
                     }
                     else
@@ -285,12 +282,11 @@ namespace DaltaTix
                 }
                 else
                 {
-                    RegistryKey _RK = Registry.LocalMachine;
-                    RegistryKey _RKCheckSoftwareData = _RK.OpenSubKey("SOFTWARE\\\\Skype");
-                    if (_RKCheckSoftwareData != null)
+                    RegistryKey skypeKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\\\Skype");
+                    if (skypeKey != null)
                     {
-                        _RKCheckSoftwareData = _RKCheckSoftwareData.OpenSubKey("Phone");
-                        skypeFilePath = (string)_RKCheckSoftwareData.GetValue("SkypePath");
+                        skypeKey = skypeKey.OpenSubKey("Phone");
+                        skypeFilePath = (string)skypeKey.GetValue("SkypePath");
                         System.Diagnostics.Process.Start(skypeFilePath, string.Format("/sendto:{0}{1}", " ", strSkypeAttachments));
                     }
                     else
@@ -359,8 +355,7 @@ namespace DaltaTix
             float fSimilarity = 0;
             try
             {
-                int compare = 0;
-                compare = cloudEye.CompareFile(_selectedPhotos[0], _selectedPhotos[1], out fSimilarity);
+                int compare = cloudEye.CompareFile(_selectedPhotos[0], _selectedPhotos[1], out fSimilarity);
 
                 if (compare != 0)
                 {
@@ -449,8 +444,7 @@ namespace DaltaTix
             float fSimilarity = 0;
             try
             {
-                int compare = 0;
-                compare = zxFace.CompareFile(_selectedPhotos[0], _selectedPhotos[1], out fSimilarity);
+                int compare = zxFace.CompareFile(_selectedPhotos[0], _selectedPhotos[1], out fSimilarity);
                 if (compare != ZXFace.ZX_ERR_SUCCESS)
                 {
                     if (Lang == 0)
@@ -533,14 +527,14 @@ namespace DaltaTix
         {
             try
             {
-                string Folder = Path.Combine(pathMain, dataName);
-                Folder = Path.Combine(Folder, fileName);
-                string FileConfig = Path.Combine(Folder, ConfigName);
-                string FileProperties = Path.Combine(Folder, PropName);
+                string folder = Path.Combine(pathMain, dataName);
+                folder = Path.Combine(folder, fileName);
+                string configFile = Path.Combine(folder, ConfigName);
+                string propertiesFile = Path.Combine(folder, PropName);
 
-                LoadNewConfig("Main", FileConfig);
+                LoadNewConfig("Main", configFile);
 
-                LoadNewPropertices(videoInput.DeviceType, FileProperties);
+                LoadNewPropertices(videoInput.DeviceType, propertiesFile);
 
                 return true;
             }
@@ -783,15 +777,15 @@ namespace DaltaTix
         {
             try
             {
-                string Folder = Path.Combine(pathMain, dataName);
-                Folder = Path.Combine(Folder, fileName);
-                string FileConfig = Path.Combine(Folder, ConfigName);
-                string FileProperties = Path.Combine(Folder, PropName);
+                string folder = Path.Combine(pathMain, dataName);
+                folder = Path.Combine(folder, fileName);
+                string configFile = Path.Combine(folder, ConfigName);
+                string propertiesFile = Path.Combine(folder, PropName);
 
                 SaveParameter();
-                SaveConfig("Main", FileConfig);
+                SaveConfig("Main", configFile);
 
-                SaveNewPropertices(FileProperties);
+                SaveNewPropertices(propertiesFile);
                 return true;
             }
             catch
