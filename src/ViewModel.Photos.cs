@@ -351,7 +351,7 @@ namespace DaltaTix {
 			sb.Append(ConvertToCode32(now.Day));
 			sb.Append(ConvertToCode32(totalSec).PadLeft(4, '0'));
 			sb.Append(ConvertToCode32(now.Millisecond % 32));
-			sb.Append(ConvertToCode32(randServer.Next(31)));
+			sb.Append(ConvertToCode32(random.Next(31)));
 			return sb.ToString();
 		}
 

@@ -84,7 +84,7 @@ namespace DaltaTix
         public int VisionLevel;
         private string _strCode32;
         private int _int32;
-        private System.Random randServer;
+        private System.Random random;
         private string saveFolder;
         private string fileHeader;
         private string filePrefixDoc;
@@ -513,7 +513,7 @@ namespace DaltaTix
             recordTimer = new System.Timers.Timer(1000) { };
             recordTimer.Elapsed += new ElapsedEventHandler(recordTimer_Elapsed);
 
-            this.randServer = new System.Random(DateTime.Now.Millisecond);
+            this.random = new System.Random(DateTime.Now.Millisecond);
         }
 
         #endregion

@@ -20,7 +20,7 @@ public class LanguageTests
             root = Path.GetDirectoryName(root);
         string src = Path.Combine(root, "src");
         var used = Regex.Matches(File.ReadAllText(Path.Combine(src, "MainWindow.xaml.cs")), "FindResource\\(\"(\\w+)\"\\)")
-            .Concat(Regex.Matches(File.ReadAllText(Path.Combine(src, "winenhance.xaml")), "StaticResource (lang\\w+)"))
+            .Concat(Regex.Matches(File.ReadAllText(Path.Combine(src, "WinEnhance.xaml")), "StaticResource (lang\\w+)"))
             .Select(m => m.Groups[1].Value).Distinct().OrderBy(k => k);
         XNamespace x = "http://schemas.microsoft.com/winfx/2006/xaml";
         var held = XDocument.Load(Path.Combine(src, "Language", culture + ".xaml")).Root.Elements()
