@@ -63,7 +63,7 @@ namespace DaltaTix
 				if (f != null) {
 					int indexF = Model.PhotoList.IndexOf(f);
 					int indexT = Model.PhotoList.IndexOf(item.DataContext as PhotoData);
-					var list = Model.PhotoList.Skip(Math.Min(indexF, indexT)).Take(Math.Abs(indexT - indexF) + 1).Select(photo => photo);
+					var list = Model.PhotoList.Skip(Math.Min(indexF, indexT)).Take(Math.Abs(indexT - indexF) + 1);
 					foreach (var photo in Model.PhotoList) {
 						photo.IsSelected = list.Contains(photo);
 					}

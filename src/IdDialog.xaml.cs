@@ -34,14 +34,14 @@ namespace DaltaTix
 		}
 
 		#region 函数
-		public void SetData(string name, string id, string birth, string race, string sex, string address, 
+		public void SetData(string name, string id, string birth, string nation, string sex, string address, 
 			BitmapSource bmp)
 		{
 			txtAddress.Text = address;
 			txtName.Text = name;
 			txtId.Text = id;
 			txtBirth.Text = birth;
-            txtRace.Text = race;
+            txtNation.Text = nation;
 			txtSex.Text = sex;
 			photo.ImageSource = bmp;
 		}

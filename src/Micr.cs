@@ -1,5 +1,5 @@
 /*
- * Wrapper for the native Micr.dll cheque MICR recognizer. SelectedModel passes a model folder to
+ * Wrapper for the native Micr.dll cheque MICR recognizer. SelectModel passes a model folder to
  * the library, and DoMicr(string) runs recognition on an image file. The result comes back as a
  * string that the library writes into a 512-character buffer. TIFF and GIF files are turned away
  * before the native call.
@@ -28,7 +28,7 @@ namespace DaltaTix
         /// </summary>
         /// <param name="folder">模型数据库的文件夹</param>
         [DllImport("Micr.dll", EntryPoint = "selectModel")]
-        public static extern void SelectedModel(string folder);
+        public static extern void SelectModel(string folder);
         /// <summary>
         /// 调用金融凭证识别动态连接库的方法
         /// </summary>

@@ -167,7 +167,7 @@ namespace DaltaTix
         /// after ImgSrc is assigned, so anything it reads from this model already reflects the new
         /// image.
         /// </summary>
-        public Func<double> MessureSize;
+        public Func<double> FitZoom;
 
         /// <summary>
         /// A null image leaves the model cleared, with an empty name and the zoom untouched.
@@ -181,9 +181,9 @@ namespace DaltaTix
                 return;
             }
             ImgSrc = bImage;
-            if (MessureSize != null)
+            if (FitZoom != null)
             {
-                ZoomValue = MessureSize();
+                ZoomValue = FitZoom();
             }
             Fullname = filename;
 

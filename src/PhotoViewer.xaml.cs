@@ -35,7 +35,7 @@ namespace DaltaTix
                 model.OnSetQRCode = OnSetQRCode;
                 model.OnSetOcr = OnSetOcr;
                 model.OnClearResult = OnClearResult;
-                model.MessureSize = MessureSize;
+                model.FitZoom = FitZoom;
             }
         }
         private ViewModel Model { get { return this.DataContext as ViewModel; } }
@@ -117,7 +117,7 @@ namespace DaltaTix
         /// <summary>
         /// 设置适当的图像显示比例
         /// </summary>
-        double MessureSize()
+        double FitZoom()
         {
             // Ratio of the available grid size to the image size on each axis. An axis with zero
             // image size gives 0.

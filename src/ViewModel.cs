@@ -501,7 +501,7 @@ namespace DaltaTix
 
             this.micrModel = System.IO.Path.Combine(this.startupPath, this.micrModel);
             if (System.IO.Directory.Exists(this.micrModel))
-                Micr.SelectedModel(this.micrModel);
+                Micr.SelectModel(this.micrModel);
 
             for (int i = 0; i < this.fileOcrXml.Length; i++)
                 this.fileOcrXml[i] = System.IO.Path.Combine(this.startupPath, this.fileOcrXml[i]);

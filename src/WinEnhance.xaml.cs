@@ -45,9 +45,9 @@ namespace DaltaTix
             sdSaturation.LostMouseCapture += new System.Windows.Input.MouseEventHandler(changed_LostMouseCapture);
             sdSaturation.KeyUp += new System.Windows.Input.KeyEventHandler(changed_KeyUp);
 
-            sdLambda.KeyUp += new System.Windows.Input.KeyEventHandler(undistort_KeyDown);
+            sdLambda.KeyUp += new System.Windows.Input.KeyEventHandler(undistort_KeyUp);
             sdLambda.LostMouseCapture += new System.Windows.Input.MouseEventHandler(undistort_LostMouseCapture);
-            sdIncrease.KeyUp += new System.Windows.Input.KeyEventHandler(undistort_KeyDown);
+            sdIncrease.KeyUp += new System.Windows.Input.KeyEventHandler(undistort_KeyUp);
             sdIncrease.LostMouseCapture += new System.Windows.Input.MouseEventHandler(undistort_LostMouseCapture);
 
             btnDefault.Click += new RoutedEventHandler(btnDefault_Click);
@@ -68,7 +68,7 @@ namespace DaltaTix
             this.Model.CommitUndistort();
         }
 
-        private void undistort_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+        private void undistort_KeyUp(object sender, System.Windows.Input.KeyEventArgs e)
         {
             this.Model.CommitUndistort();
         }

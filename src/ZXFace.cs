@@ -196,15 +196,15 @@ namespace DaltaTix
             IntPtr hImage1, hImage2 = IntPtr.Zero;
             // The first step that fails gives its code, and the steps after it are not taken.
             uint errorCode = ZXLoadImage(file1, ZX_IMG_TYPE_COLOR, out hImage1);
-            if (errorCode == 0) errorCode = ZXLoadImage(file2, ZX_IMG_TYPE_COLOR, out hImage2);
+            if (errorCode == ZX_ERR_SUCCESS) errorCode = ZXLoadImage(file2, ZX_IMG_TYPE_COLOR, out hImage2);
 
             IntPtr hFeature1 = IntPtr.Zero, hFeature2 = IntPtr.Zero;
             FACEPOS position1, position2;
-            if (errorCode == 0) errorCode = ZXCreateFaceFeature(m_hFaceMgr, hImage1, out position1, out hFeature1);
-            if (errorCode == 0) errorCode = ZXCreateFaceFeature(m_hFaceMgr, hImage2, out position2, out hFeature2);
+            if (errorCode == ZX_ERR_SUCCESS) errorCode = ZXCreateFaceFeature(m_hFaceMgr, hImage1, out position1, out hFeature1);
+            if (errorCode == ZX_ERR_SUCCESS) errorCode = ZXCreateFaceFeature(m_hFaceMgr, hImage2, out position2, out hFeature2);
 
             double similarity = 0;
-            if (errorCode == 0) errorCode = ZXGetFaceFeatureSimilarity(m_hFaceMgr, hFeature1, hFeature2, out similarity);
+            if (errorCode == ZX_ERR_SUCCESS) errorCode = ZXGetFaceFeatureSimilarity(m_hFaceMgr, hFeature1, hFeature2, out similarity);
 
             ZXDestroyBuffer(hFeature1);
             ZXDestroyBuffer(hFeature2);

@@ -73,7 +73,7 @@ namespace DaltaTix.VideoControl
 			return null;
 		}
 
-		public static System.Windows.Media.Imaging.BitmapSource CreateSourceTiff(string filename, double scaleX, double scaleY)
+		public static System.Windows.Media.Imaging.BitmapSource CreateSourceTiff(string filename, double targetWidth, double targetHeight)
 		{
 			try
 			{
@@ -117,7 +117,7 @@ namespace DaltaTix.VideoControl
 					{
 						return null;
 					}
-					scaledBitmap = new System.Windows.Media.Imaging.TransformedBitmap(bitmap, new System.Windows.Media.ScaleTransform(scaleX / width, scaleY / height));
+					scaledBitmap = new System.Windows.Media.Imaging.TransformedBitmap(bitmap, new System.Windows.Media.ScaleTransform(targetWidth / width, targetHeight / height));
 				}
 				System.GC.Collect();
 
