@@ -635,7 +635,7 @@ namespace DaltaTix {
 		/// <summary>
 		/// 陣列化 SelectedItems
 		/// </summary>
-		public PhotoData[] SelectedPhotoItems { get { return PhotoList.Where<PhotoData>(data => data.IsSelected)?.ToArray(); } }
+		public PhotoData[] SelectedPhotoItems { get { return PhotoList.Where<PhotoData>(data => data.IsSelected).ToArray(); } }
 		/// <summary>
 		/// 依照使用者選取的影像，由數字小到大排序，轉換為檔案路徑的陣列
 		/// </summary>
@@ -646,7 +646,7 @@ namespace DaltaTix {
 					path.Add(new SelectPath(d.Filename, d.SelectedIndex, d.IsSelected));
 				}
 				path.Sort(delegate(SelectPath x, SelectPath y) { return x.Index.CompareTo(y.Index); });
-				return path.Where<SelectPath>(data => data.IsSelected).Select<SelectPath, string>(data => data.Name)?.ToArray();
+				return path.Where<SelectPath>(data => data.IsSelected).Select<SelectPath, string>(data => data.Name).ToArray();
 			}
 		}
 		/// <summary>

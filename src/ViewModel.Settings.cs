@@ -754,7 +754,7 @@ namespace DaltaTix
             //img2pdf 数位化测量开启/关闭
             if (ConfigParameter["DigitalScale"] != "0")
             {
-                IsFovMea = (ConfigParameter["DigitalScale"] != "0");
+                IsFovMea = true;
             }
         }
 
