@@ -314,8 +314,8 @@ namespace DaltaTix
 
 				if (Model.IsFun2ndDevice)
 				{
-					DeviceInfo info1st = Model.DeviceList.FirstOrDefault(d => d.PidVid == device1st);
-					DeviceInfo info2nd = Model.DeviceList.FirstOrDefault(d => d.PidVid == device2nd);
+					DeviceInfo info1st = Model.DeviceList.FirstOrDefault(d => d.VidPid == device1st);
+					DeviceInfo info2nd = Model.DeviceList.FirstOrDefault(d => d.VidPid == device2nd);
 
 					if (info1st != null)
 					{
@@ -336,7 +336,7 @@ namespace DaltaTix
 				else
 				{
 					string[] devicePriority = {device1st, device2nd, device3rd};
-					DeviceInfo targetDevice = Model.DeviceList.FirstOrDefault(d => devicePriority.Contains(d.PidVid));
+					DeviceInfo targetDevice = Model.DeviceList.FirstOrDefault(d => devicePriority.Contains(d.VidPid));
 
 					if (targetDevice != null)
 					{

@@ -1083,7 +1083,7 @@ namespace DaltaTix
                 DeviceInfo newDevice = new DeviceInfo(list[i], i);
                 if (deviceFilter != null)
                 {
-                    if (deviceFilter.Contains(newDevice.PidVid) == isDeviceFilterPass)
+                    if (deviceFilter.Contains(newDevice.VidPid) == isDeviceFilterPass)
                     {
                         DeviceList.Add(newDevice);
                     }

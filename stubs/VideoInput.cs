@@ -135,7 +135,7 @@ namespace DaltaTix.VideoControl
 		/// <summary>
 		/// The open device's vid and pid ("1a3c1025"), "0" while none is open.
 		/// </summary>
-		public string DeviceType { get { return opened ? new DeviceInfo(devices[deviceIndex], deviceIndex).PidVid : "0"; } }
+		public string DeviceType { get { return opened ? new DeviceInfo(devices[deviceIndex], deviceIndex).VidPid : "0"; } }
 
 		public bool IsAECSupport { get { return true; } }
 		public bool IsDAECSupport { get { return true; } }

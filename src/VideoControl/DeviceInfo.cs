@@ -15,12 +15,12 @@ namespace DaltaTix
 			this.name = name;
 			Index = index;
 			Match m = Regex.Match(name, "vid_([0-9a-f]{4}).*pid_([0-9a-f]{4})", RegexOptions.IgnoreCase);
-			PidVid = m.Success ? (m.Groups[1].Value + m.Groups[2].Value).ToLowerInvariant() : string.Empty;
+			VidPid = m.Success ? (m.Groups[1].Value + m.Groups[2].Value).ToLowerInvariant() : string.Empty;
 		}
 
 		public int Index { get; private set; }
 
-		public string PidVid { get; private set; }
+		public string VidPid { get; private set; }
 
 		public override string ToString()
 		{
